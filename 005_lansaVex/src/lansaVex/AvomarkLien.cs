@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using solsaVex.ExternalApi.AvomarkApi;
+using static solsaVex.ExternalApi.AvomarkApi;
 
 namespace lansaVex
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using solsaVex.ExternalApi.AvomarkApi;
+using static solsaVex.ExternalApi.AvomarkApi;
 
 namespace lansaVex
 {

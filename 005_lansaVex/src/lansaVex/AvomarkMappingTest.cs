@@ -1,5 +1,5 @@
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using solsaVex.ExternalApi.AvomarkApi;
+using static solsaVex.ExternalApi.AvomarkApi;
 using System.Linq;
 using ralrifen_Clients;
 

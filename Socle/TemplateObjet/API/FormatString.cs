@@ -1,0 +1,41 @@
+using System.Text;
+
+namespace TemplateObjet.API
+{
+    /// <summary>
+    /// Mises en forme de chaînes communes.
+    /// </summary>
+    public static class FormatString
+    {
+        /// <summary>
+        /// Casse d'un prénom ou d'un nom : majuscule en tête de chaque partie (après un espace
+        /// ou un trait d'union), minuscules ensuite. "de la tour" donne "De La Tour".
+        /// </summary>
+        public static string StylePrenom(string valeur)
+        {
+            if (string.IsNullOrEmpty(valeur))
+                return valeur;
+            var sb = new StringBuilder(valeur.Length);
+            bool debut = true;
+            foreach (char c in valeur)
+            {
+                sb.Append(debut ? char.ToUpperInvariant(c) : char.ToLowerInvariant(c));
+                debut = c == ' ' || c == '-';
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Première chaîne ni nulle ni vide du tableau ; null s'il n'y en a aucune.
+        /// </summary>
+        public static string PremiereChaineNonVide(string[] valeurs)
+        {
+            if (valeurs == null)
+                return null;
+            foreach (string v in valeurs)
+                if (!string.IsNullOrWhiteSpace(v))
+                    return v;
+            return null;
+        }
+    }
+}
