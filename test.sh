@@ -1,10 +1,40 @@
 #!/bin/bash
-# La commande de test unique : construit la solution et lance les tests MSTest sous Mono et Xvfb.
+# La commande de test unique : démarre PostgreSQL sur une base neuve créée depuis sql/schema.sql,
+# construit la solution et lance les tests MSTest sous Mono et Xvfb, puis arrête ce qu'elle a démarré.
 set -u
 cd "$(dirname "$0")"
+racine=$(pwd)
 export MONO_IOMAP=all
+export TZ=UTC
+travail=$(mktemp -d /tmp/polaris-test.XXXXXX)
+chmod 755 "$travail"
 
-sortie=$(mktemp)
+# --- PostgreSQL : une grappe neuve, sur un port à part ---
+PGPORT=${POLARIS_PGPORT:-55432}
+PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
+PGDATA="$travail/pg"
+mkdir -p "$PGDATA"
+if [ "$(id -u)" = 0 ]; then
+  chown postgres "$PGDATA"
+  commepg() { su postgres -s /bin/bash -c "$*"; }
+else
+  commepg() { bash -c "$*"; }
+fi
+commepg "$PGBIN/initdb -D $PGDATA -A trust -U postgres" > /dev/null
+commepg "$PGBIN/pg_ctl -D $PGDATA -l $PGDATA/journal -w -o \"-p $PGPORT -k $PGDATA -c listen_addresses=127.0.0.1 -c timezone=UTC\" start" > /dev/null
+arreter() {
+  commepg "$PGBIN/pg_ctl -D $PGDATA -m fast stop" > /dev/null 2>&1
+  rm -rf "$travail"
+}
+trap arreter EXIT
+psql -q -h 127.0.0.1 -p $PGPORT -U postgres -c "CREATE ROLE polaris LOGIN SUPERUSER PASSWORD 'polaris'" > /dev/null
+psql -q -h 127.0.0.1 -p $PGPORT -U postgres -c "CREATE DATABASE polaris OWNER polaris" > /dev/null
+psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p $PGPORT -U polaris -d polaris -f sql/schema.sql > /dev/null || exit 1
+export POLARIS_DB="Host=127.0.0.1;Port=$PGPORT;Username=polaris;Password=polaris;Database=polaris"
+export POLARIS_LOGS="$travail/logs"
+
+# --- Tests ---
+sortie="$travail/sortie"
 xvfb-run -a dotnet test tests/Tests.csproj 2>&1 | tee "$sortie"
 code=${PIPESTATUS[0]}
 
@@ -15,5 +45,4 @@ if [ -n "$ligne" ]; then
   ignore=$(echo "$ligne" | sed -E 's/.*Skipped: +([0-9]+).*/\1/')
   echo "tests: $succes passed, $echec failed, $ignore skipped"
 fi
-rm -f "$sortie"
 exit $code

@@ -1,0 +1,4 @@
+// Espace de noms du client du service de réplication, importé par les tâches cron.
+namespace RepClient
+{
+}

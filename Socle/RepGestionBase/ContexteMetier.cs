@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using logger;
+using Npgsql;
+using RepCommon;
+using RepGestionBase.Replication;
+
+namespace RepGestionBase
+{
+    /// <summary>
+    /// Contexte d'accès à la base : une connexion PostgreSQL ouverte sur POLARIS_DB.
+    /// </summary>
+    public class ContexteMetier : IDisposable
+    {
+        /// <summary>Chaîne de connexion par défaut, sur cette machine.</summary>
+        public const string ConnexionParDefaut = "Host=127.0.0.1;Port=5432;Username=polaris;Password=polaris;Database=polaris";
+
+        protected readonly string _ChaineConnexion;
+        protected readonly NpgsqlConnection _Connexion;
+
+        /// <summary>Chaîne de connexion de POLARIS_DB, à défaut celle de cette machine.</summary>
+        public static string ChaineConnexion
+        {
+            get
+            {
+                string chaine = Environment.GetEnvironmentVariable("POLARIS_DB");
+                return string.IsNullOrEmpty(chaine) ? ConnexionParDefaut : chaine;
+            }
+        }
+
+        public ContexteMetier() : this(ChaineConnexion) { }
+
+        public ContexteMetier(string chaineConnexion)
+        {
+            _ChaineConnexion = chaineConnexion;
+            _Connexion = new NpgsqlConnection(chaineConnexion);
+            _Connexion.Open();
+            Logs = ULog.AppLog;
+        }
+
+        /// <summary>Vrai sur le terminal logique d'administration (TLR).</summary>
+        public bool IsTLR { get; set; }
+
+        public ULog Logs { get; set; }
+
+        /// <summary>Nouveau contexte sur une seconde connexion, pour les lectures en continu.</summary>
+        public virtual ContexteMetier GetNewConnexion()
+        {
+            return new ContexteMetier(_ChaineConnexion) { IsTLR = IsTLR, Logs = Logs };
+        }
+
+        /// <summary>Première colonne de la première ligne ; null sans ligne ou pour NULL.</summary>
+        public object SQLReader(string sql)
+        {
+            using (var cmd = Commande(sql, null))
+            {
+                object res = cmd.ExecuteScalar();
+                return res is DBNull ? null : res;
+            }
+        }
+
+        /// <summary>Appelle <paramref name="ligne"/> pour chaque ligne du résultat.</summary>
+        public void SQLReader(string sql, Action<DataVega> ligne)
+        {
+            SqlForEach(sql, ligne);
+        }
+
+        /// <summary>
+        /// Appelle <paramref name="ligne"/> pour chaque ligne ; les marques {0}, {1}... de la requête
+        /// reçoivent les arguments en paramètres.
+        /// </summary>
+        public void SqlForEach(string sql, Action<DataVega> ligne, params object[] args)
+        {
+            using (var cmd = Commande(sql, args))
+            using (var lecteur = cmd.ExecuteReader())
+            {
+                var data = new DataVega(lecteur);
+                while (lecteur.Read())
+                    ligne(data);
+            }
+        }
+
+        /// <summary>Valeurs de la première colonne.</summary>
+        public List<T> SqlList<T>(string sql)
+        {
+            var liste = new List<T>();
+            SqlForEach(sql, d => liste.Add(d.Get<T>(0)));
+            return liste;
+        }
+
+        public void SendToReplicateur(Instruction instruction)
+        {
+            Appliquer(new[] { instruction });
+        }
+
+        public void SendToReplicateur(Instruction instruction, Constantes.RepPriorities priorite, Constantes.JobTypes type,
+            object donnees = null, bool attente = false, bool silencieux = false)
+        {
+            Appliquer(new[] { instruction });
+        }
+
+        public void SendToReplicateur(Instructions instructions, Constantes.RepPriorities priorite, Constantes.JobTypes type,
+            object donnees = null, bool attente = false, bool silencieux = false)
+        {
+            Appliquer(instructions);
+        }
+
+        /// <summary>Envoi par lots de <paramref name="taille"/> instructions.</summary>
+        public void SendToReplicateur(int taille, Instructions instructions, Constantes.RepPriorities priorite,
+            Constantes.JobTypes type, object donnees = null, bool attente = false)
+        {
+            var lot = new List<Instruction>();
+            foreach (Instruction i in instructions)
+            {
+                lot.Add(i);
+                if (lot.Count == taille)
+                {
+                    Appliquer(lot);
+                    lot.Clear();
+                }
+            }
+            if (lot.Count > 0)
+                Appliquer(lot);
+        }
+
+        /// <summary>
+        /// Tient lieu de la file du réplicateur : les instructions sont appliquées tout de suite,
+        /// dans une transaction.
+        /// </summary>
+        protected virtual void Appliquer(IEnumerable<Instruction> instructions)
+        {
+            using (var transaction = _Connexion.BeginTransaction())
+            {
+                foreach (Instruction i in instructions)
+                {
+                    using (var cmd = new NpgsqlCommand(null, _Connexion, transaction))
+                    {
+                        i.Preparer(cmd);
+                        i.Controler(cmd.ExecuteNonQuery());
+                    }
+                }
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Commande sur la connexion du contexte ; avec des arguments, les marques {n} deviennent
+        /// des paramètres.
+        /// </summary>
+        protected NpgsqlCommand Commande(string sql, object[] args)
+        {
+            var cmd = new NpgsqlCommand(null, _Connexion);
+            cmd.CommandText = args == null || args.Length == 0 ? sql : Parametrer(cmd, sql, args);
+            return cmd;
+        }
+
+        /// <summary>Remplace chaque marque {n} par un paramètre portant args[n].</summary>
+        internal static string Parametrer(NpgsqlCommand cmd, string sql, object[] args)
+        {
+            return Regex.Replace(sql, @"\{(\d+)\}", m => AjouterParametre(cmd, args[int.Parse(m.Groups[1].Value)]));
+        }
+
+        internal static string AjouterParametre(NpgsqlCommand cmd, object valeur)
+        {
+            string nom = "@p" + cmd.Parameters.Count;
+            cmd.Parameters.AddWithValue(nom, valeur ?? DBNull.Value);
+            return nom;
+        }
+
+        public virtual void Dispose()
+        {
+            _Connexion.Dispose();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Linq;
+using Npgsql;
+
+namespace RepGestionBase.Replication
+{
+    /// <summary>Insertion d'une ligne.</summary>
+    public class InsInsertMagic : Instruction
+    {
+        private readonly string _Table;
+        private readonly Field[] _Champs;
+
+        public InsInsertMagic(string table, params Field[] champs)
+        {
+            _Table = table;
+            _Champs = champs;
+        }
+
+        protected internal override void Preparer(NpgsqlCommand cmd)
+        {
+            cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", _Table,
+                string.Join(", ", _Champs.Select(f => f.Name)),
+                string.Join(", ", _Champs.Select(f => Parametre(cmd, f.Value))));
+        }
+    }
+}

@@ -1,0 +1,4 @@
+// Espace de noms des utilitaires système, importé par les tâches cron.
+namespace ralrifen_Systeme.Utilitaire
+{
+}
