@@ -22,7 +22,9 @@ else
 fi
 commepg "$PGBIN/initdb -D $PGDATA -A trust -U postgres" > /dev/null
 commepg "$PGBIN/pg_ctl -D $PGDATA -l $PGDATA/journal -w -o \"-p $PGPORT -k $PGDATA -c listen_addresses=127.0.0.1 -c timezone=UTC\" start" > /dev/null
+pids=""
 arreter() {
+  [ -n "$pids" ] && kill $pids 2>/dev/null
   commepg "$PGBIN/pg_ctl -D $PGDATA -m fast stop" > /dev/null 2>&1
   rm -rf "$travail"
 }
@@ -32,6 +34,13 @@ psql -q -h 127.0.0.1 -p $PGPORT -U postgres -c "CREATE DATABASE polaris OWNER po
 psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p $PGPORT -U polaris -d polaris -f sql/schema.sql > /dev/null || exit 1
 export POLARIS_DB="Host=127.0.0.1;Port=$PGPORT;Username=polaris;Password=polaris;Database=polaris"
 export POLARIS_LOGS="$travail/logs"
+
+# --- Stand-ins ---
+python3 stubs/avomark.py --port 8541 --data stubs/avomark.json & pids="$!"
+export AVOMARK_HOST=http://127.0.0.1:8541
+for p in 8541; do
+  for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
+done
 
 # --- Tests ---
 sortie="$travail/sortie"

@@ -73,3 +73,9 @@ CREATE TABLE ligvte (
     no_ligvteann bigint,
     t_lastmodif timestamp DEFAULT now()
 );
+
+-- Paramètres utilisateur (ParamsAvomarkUse, ParamsImpFileSerialise, ...) : nom et valeur en texte.
+CREATE TABLE parametres (
+    nom varchar(100) PRIMARY KEY,
+    valeur text
+);

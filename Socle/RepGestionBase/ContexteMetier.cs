@@ -5,6 +5,7 @@ using logger;
 using Npgsql;
 using RepCommon;
 using RepGestionBase.Replication;
+using TemplateObjet.ParamsControl;
 
 namespace RepGestionBase
 {
@@ -43,6 +44,14 @@ namespace RepGestionBase
         public bool IsTLR { get; set; }
 
         public ULog Logs { get; set; }
+
+        private ParamsValues _UserParams;
+
+        /// <summary>Paramètres utilisateur (table parametres), lus au premier accès.</summary>
+        public ParamsValues UserParams
+        {
+            get { return _UserParams ?? (_UserParams = new ParamsValues(this)); }
+        }
 
         /// <summary>Nouveau contexte sur une seconde connexion, pour les lectures en continu.</summary>
         public virtual ContexteMetier GetNewConnexion()

@@ -22,7 +22,7 @@ namespace solsaVex.ExternalApi
         // En pratique, executer TestBootstrapTerminal UNE SEULE FOIS puis conserver le
         // refresh token obtenu.
 
-        private const string Host = "https://api360.avomark.fr";
+        private static readonly string Host = System.Environment.GetEnvironmentVariable("AVOMARK_HOST") ?? "https://api360.avomark.fr";
 
         private const string Username = "loy_exemple";
         private const string Password = "";             // mot de passe API
