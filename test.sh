@@ -38,7 +38,9 @@ export POLARIS_LOGS="$travail/logs"
 # --- Stand-ins ---
 python3 stubs/avomark.py --port 8541 --data stubs/avomark.json & pids="$!"
 export AVOMARK_HOST=http://127.0.0.1:8541
-for p in 8541; do
+python3 stubs/splio.py --port 8542 --data stubs/splio.json & pids="$pids $!"
+export SPLIO_URL=http://127.0.0.1:8542 SPLIO_APIKEY=cle-de-test
+for p in 8541 8542; do
   for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
 done
 

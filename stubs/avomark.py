@@ -9,7 +9,7 @@ opérations, lot de cartes, bons) : un fichier JSON donné au lancement.
 """
 import argparse, json, re, secrets, threading, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
-from urllib.parse import urlparse, parse_qs
+from urllib.parse import urlparse, parse_qs, unquote
 
 CHAMPS_CLIENT = {"code", "civility", "lastname", "firstname", "email", "mobile", "phone", "dayBirthday",
                  "monthBirthday", "yearBirthday", "emailAuthorized", "smsAuthorized", "isActive", "noFidelity",
@@ -99,7 +99,7 @@ class Gestionnaire(BaseHTTPRequestHandler):
 
     def traiter(self, methode):
         url = urlparse(self.path)
-        chemin, requete = url.path.rstrip("/"), parse_qs(url.query)
+        chemin, requete = unquote(url.path.rstrip("/")), parse_qs(url.query)
         texte = self.corps()
         with self.etat.verrou:
             try:

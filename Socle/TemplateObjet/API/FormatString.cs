@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace TemplateObjet.API
 {
@@ -36,6 +37,13 @@ namespace TemplateObjet.API
                 if (!string.IsNullOrWhiteSpace(v))
                     return v;
             return null;
+        }
+
+        /// <summary>Vrai pour une adresse e-mail de forme valable (partie locale, @, domaine avec un point).</summary>
+        public static bool IsMail(string valeur)
+        {
+            return !string.IsNullOrWhiteSpace(valeur)
+                && Regex.IsMatch(valeur.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
         }
     }
 }
