@@ -79,3 +79,99 @@ CREATE TABLE parametres (
     nom varchar(100) PRIMARY KEY,
     valeur text
 );
+
+CREATE TABLE pays (
+    no_pays bigint PRIMARY KEY,
+    pays varchar(50),
+    codeiso char(2)
+);
+
+CREATE TABLE adresses (
+    no_adresses bigint PRIMARY KEY,
+    adresse1 varchar(40),
+    adresse2 varchar(40),
+    adresse3 varchar(40),
+    code_postal varchar(10),
+    ville varchar(50),
+    no_pays bigint,
+    t_lastmaj timestamp DEFAULT now()
+);
+
+-- Abonnements d'un membre aux diffusions (32768 : e-mail, 49152 : SMS).
+CREATE TABLE clidiffusionlien (
+    no_membre bigint NOT NULL,
+    no_clidiffusion bigint NOT NULL
+);
+
+-- Liens d'un membre avec un système extérieur (prefix : avomark, avomark-carte, avomark-nocarte).
+CREATE TABLE cachemembre (
+    no_cachemembre bigserial PRIMARY KEY,
+    no_membre bigint NOT NULL,
+    prefix varchar(30) NOT NULL,
+    cle varchar(100)
+);
+
+-- Valeurs internes des traitements (curseurs de reprise...).
+CREATE TABLE internaldatas (
+    data_name varchar(100) PRIMARY KEY,
+    data_value text NOT NULL
+);
+
+-- Lignes de détail d'un ticket.
+CREATE TABLE detvte (
+    no_detvte bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_article bigint,
+    qt_vte numeric(12,3) DEFAULT 0,
+    pv numeric(12,2) DEFAULT 0,
+    pvtttc numeric(12,2) DEFAULT 0,
+    remise numeric(12,2) DEFAULT 0,
+    remiseartttc numeric(12,2) DEFAULT 0,
+    libelle varchar(100)
+);
+
+CREATE TABLE article (
+    no_article bigint PRIMARY KEY,
+    no_critmod bigint,
+    no_libtaille bigint
+);
+
+CREATE TABLE critcode (
+    no_critmod bigint,
+    no_libtaille bigint,
+    no_code bigint
+);
+
+-- Codes-barres (types 0, 1, 14 : articles ; 5 : bons).
+CREATE TABLE code (
+    no_code bigserial PRIMARY KEY,
+    code varchar(30),
+    type integer,
+    no_bon bigint
+);
+
+-- Règlements d'un ticket.
+CREATE TABLE modreg (
+    no_modreg bigint PRIMARY KEY,
+    no_ligvte bigint,
+    no_bon bigint,
+    rg numeric(12,2) DEFAULT 0,
+    quarantaine integer DEFAULT 0
+);
+
+-- Bons : pourcentage NULL pour un bon en montant ; quarantaine 2 : neutralisé.
+CREATE TABLE bon (
+    no_bon bigserial PRIMARY KEY,
+    transac_guid varchar(64),
+    quarantaine integer NOT NULL DEFAULT 0,
+    n_retour integer NOT NULL DEFAULT 0,
+    pourcentage integer,
+    montant numeric(12,2) DEFAULT 0,
+    libelle varchar(100),
+    no_monnaies bigint,
+    no_membre bigint,
+    date_emis timestamp,
+    date_validite timestamp,
+    type_bon integer,
+    exterieur boolean DEFAULT false
+);

@@ -5,6 +5,7 @@ using logger;
 using Npgsql;
 using RepCommon;
 using RepGestionBase.Replication;
+using TemplateObjet;
 using TemplateObjet.ParamsControl;
 
 namespace RepGestionBase
@@ -53,10 +54,71 @@ namespace RepGestionBase
             get { return _UserParams ?? (_UserParams = new ParamsValues(this)); }
         }
 
+        /// <summary>Suivi et annulation du traitement en cours.</summary>
+        public ProgressTraitment ProgressTraitment { get; set; }
+
+        /// <summary>Journal <paramref name="nom"/> pour la durée du bloc, puis retour au précédent.</summary>
+        public IDisposable UseLog(string nom)
+        {
+            return new JournalTemporaire(this, new ULog(nom));
+        }
+
+        private class JournalTemporaire : IDisposable
+        {
+            private readonly ContexteMetier _Ctx;
+            private readonly ULog _Precedent;
+
+            public JournalTemporaire(ContexteMetier ctx, ULog log)
+            {
+                _Ctx = ctx;
+                _Precedent = ctx.Logs;
+                ctx.Logs = log;
+            }
+
+            public void Dispose()
+            {
+                _Ctx.Logs = _Precedent;
+            }
+        }
+
+        /// <summary>Réglages de session pour les écritures en masse.</summary>
+        public void SetOptimisation()
+        {
+            SQLReader("SET synchronous_commit TO off");
+        }
+
+        public void RestaureOptimisation()
+        {
+            SQLReader("RESET synchronous_commit");
+        }
+
+        private readonly Dictionary<string, int?> _Tailles = new Dictionary<string, int?>();
+
+        /// <summary>Valeur coupée à la longueur de la colonne table.colonne (varchar).</summary>
+        public string ALaBonneTaille(string valeur, string table, string colonne)
+        {
+            string cle = table + "." + colonne;
+            int? taille;
+            if (!_Tailles.TryGetValue(cle, out taille))
+            {
+                SqlForEach("SELECT character_maximum_length FROM information_schema.columns WHERE table_name = {0} AND column_name = {1}",
+                    d => taille = d.Get<int?>(0), table, colonne);
+                _Tailles[cle] = taille;
+            }
+            return valeur != null && taille.HasValue && valeur.Length > taille.Value ? valeur.Substring(0, taille.Value) : valeur;
+        }
+
+        /// <summary>Première colonne de la première ligne, convertie.</summary>
+        public T SqlGet<T>(string sql)
+        {
+            object v = SQLReader(sql);
+            return v == null ? default(T) : (T)Convert.ChangeType(v, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         /// <summary>Nouveau contexte sur une seconde connexion, pour les lectures en continu.</summary>
         public virtual ContexteMetier GetNewConnexion()
         {
-            return new ContexteMetier(_ChaineConnexion) { IsTLR = IsTLR, Logs = Logs };
+            return new ContexteMetier(_ChaineConnexion) { IsTLR = IsTLR, Logs = Logs, ProgressTraitment = ProgressTraitment };
         }
 
         /// <summary>Première colonne de la première ligne ; null sans ligne ou pour NULL.</summary>

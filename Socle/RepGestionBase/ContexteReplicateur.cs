@@ -8,6 +8,7 @@ namespace RepGestionBase
         public ContexteReplicateur(string chaineConnexion, bool isTLR) : base(chaineConnexion)
         {
             IsTLR = isTLR;
+            ProgressTraitment = new TemplateObjet.ProgressTraitment();
         }
     }
 }

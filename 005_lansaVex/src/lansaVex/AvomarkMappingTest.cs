@@ -558,7 +558,7 @@ namespace lansaVex
         {
             // These are two separate instances with equal content, so the diff has to compare
             // values and not references.
-            var ops = AvomarkMapping.DiffPatch(Client(), Client(), desabonnementRgpd: false);
+            var ops = AvomarkMapping.DiffPatch(Client(), Client(), miroirOptin: false);
 
             Assert.AreEqual(0, ops.Count, "aucun PATCH ne doit partir si rien n'a changé");
         }
@@ -574,7 +574,7 @@ namespace lansaVex
 
             // The second argument supplies the new values, which is why the expected values are
             // DURAND and LYON.
-            var ops = AvomarkMapping.DiffPatch(police, distant, desabonnementRgpd: false);
+            var ops = AvomarkMapping.DiffPatch(police, distant, miroirOptin: false);
 
             // Only the name and city differ between the two clients, so exactly two operations are
             // expected, and identical fields produce none.
@@ -598,7 +598,7 @@ namespace lansaVex
             // The values always come from the second argument and are compared against the first.
             // A null in the second argument must therefore yield no operation, not an operation to
             // null.
-            var ops = AvomarkMapping.DiffPatch(Client("MARTIN", "PARIS"), police, desabonnementRgpd: false);
+            var ops = AvomarkMapping.DiffPatch(Client("MARTIN", "PARIS"), police, miroirOptin: false);
 
             Assert.AreEqual(0, ops.Count);
         }
@@ -630,13 +630,13 @@ namespace lansaVex
             police.EmailAuthorized = false;
 
             Assert.IsFalse(
-                AvomarkMapping.DiffPatch(distant, police, desabonnementRgpd: false).Any(o => o.Path == "/emailAuthorized"),
+                AvomarkMapping.DiffPatch(distant, police, miroirOptin: false).Any(o => o.Path == "/emailAuthorized"),
                 "le désabonnement ne doit pas partir sans miroir explicite");
 
             // Operation values are strings, so the boolean is compared as "false" and not as a
             // bool.
             Assert.IsTrue(
-                AvomarkMapping.DiffPatch(distant, police, desabonnementRgpd: true)
+                AvomarkMapping.DiffPatch(distant, police, miroirOptin: true)
                     .Any(o => o.Path == "/emailAuthorized" && o.Value == "false"));
         }
 
@@ -655,7 +655,7 @@ namespace lansaVex
             // A false-to-true change is sent even with the RGPD flag off. Only the true-to-false
             // direction depends on it.
             Assert.IsTrue(
-                AvomarkMapping.DiffPatch(distant, police, desabonnementRgpd: false)
+                AvomarkMapping.DiffPatch(distant, police, miroirOptin: false)
                     .Any(o => o.Path == "/smsAuthorized" && o.Value == "true"),
                 "un consentement accordé doit toujours être propagé");
         }

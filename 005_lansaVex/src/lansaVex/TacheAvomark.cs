@@ -956,7 +956,7 @@ WHERE ma.nomtable = 'membre' AND ma.t_lastmodif >= '{1}'", PrefixClient, borne),
             // Motifs d'écart de la passe, pour expliquer un résultat 0 bon trouvé
             var raisons = new Dictionary<string, int>(StringComparer.Ordinal);
 
-            string[] cartes = Appel(ctx, "GetCards", () => _api.GetCards()) ?? new string[0];
+            string[] cartes = Appel(ctx, "GetCards", () => _api.GetCards()?.Select(c => c.Number).ToArray()) ?? new string[0];
             // Sorting by ordinal order makes the card cursor comparable from one run to the next,
             // whatever order the API returns them in.
             Array.Sort(cartes, StringComparer.Ordinal);

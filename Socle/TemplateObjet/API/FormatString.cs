@@ -39,6 +39,12 @@ namespace TemplateObjet.API
             return null;
         }
 
+        /// <summary>Valeur à placer dans un littéral SQL : les apostrophes doublées.</summary>
+        public static string SqlEscape(string valeur)
+        {
+            return valeur == null ? null : valeur.Replace("'", "''");
+        }
+
         /// <summary>Vrai pour une adresse e-mail de forme valable (partie locale, @, domaine avec un point).</summary>
         public static bool IsMail(string valeur)
         {
