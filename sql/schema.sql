@@ -175,3 +175,20 @@ CREATE TABLE bon (
     type_bon integer,
     exterieur boolean DEFAULT false
 );
+
+-- Modèles importés en attente (fichiers fournisseurs) ; modele : le modèle en JSON.
+CREATE TABLE tmpmodele (
+    no_tmpmodele bigserial PRIMARY KEY,
+    modele text,
+    dateinsert timestamp,
+    datemodification timestamp,
+    groupinsert varchar(100),
+    no_fournisseur bigint,
+    no_classification bigint,
+    no_collection bigint,
+    no_marque bigint,
+    no_critmod bigint,
+    auto_importation boolean NOT NULL DEFAULT false,
+    no_modele bigint,
+    quarantaine integer NOT NULL DEFAULT 0
+);

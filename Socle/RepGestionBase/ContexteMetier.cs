@@ -235,7 +235,10 @@ namespace RepGestionBase
         internal static string AjouterParametre(NpgsqlCommand cmd, object valeur)
         {
             string nom = "@p" + cmd.Parameters.Count;
-            cmd.Parameters.AddWithValue(nom, valeur ?? DBNull.Value);
+            NpgsqlParameter p = cmd.Parameters.AddWithValue(nom, valeur ?? DBNull.Value);
+            // Un texte part sans type, comme un littéral : la base le convertit vers le type de la colonne.
+            if (valeur is string)
+                p.NpgsqlDbType = NpgsqlTypes.NpgsqlDbType.Unknown;
             return nom;
         }
 

@@ -3,7 +3,7 @@ using Npgsql;
 
 namespace RepGestionBase.Replication
 {
-    /// <summary>Insertion d'une ligne.</summary>
+    /// <summary>Insertion d'une ligne ; une MagicField reçoit la clé que la base donne à la ligne.</summary>
     public class InsInsertMagic : Instruction
     {
         private readonly string _Table;
@@ -19,7 +19,7 @@ namespace RepGestionBase.Replication
         {
             cmd.CommandText = string.Format("INSERT INTO {0} ({1}) VALUES ({2})", _Table,
                 string.Join(", ", _Champs.Select(f => f.Name)),
-                string.Join(", ", _Champs.Select(f => Parametre(cmd, f.Value))));
+                string.Join(", ", _Champs.Select(f => f is MagicField ? "DEFAULT" : Parametre(cmd, f.Value))));
         }
     }
 }
