@@ -39,8 +39,10 @@ export POLARIS_LOGS="$travail/logs"
 python3 stubs/avomark.py --port 8541 --data stubs/avomark.json & pids="$!"
 export AVOMARK_HOST=http://127.0.0.1:8541
 python3 stubs/splio.py --port 8542 --data stubs/splio.json & pids="$pids $!"
+python3 stubs/repdaemon.py --port 8540 --cle polaris/secret --jeton jeton-de-test & pids="$pids $!"
+export POLARIS_SERVEUR=http://127.0.0.1:8540
 export SPLIO_URL=http://127.0.0.1:8542 SPLIO_APIKEY=cle-de-test
-for p in 8541 8542; do
+for p in 8540 8541 8542; do
   for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
 done
 

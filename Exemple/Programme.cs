@@ -1,17 +1,29 @@
 using System;
 using System.IO;
+using System.Windows.Forms;
 using RepGestionBase;
 using RepGestionBase.Replication;
 
 namespace Exemple
 {
     /// <summary>
-    /// Fait la part de l'hôte : « cron &lt;ClasseTache&gt; &lt;args.xml&gt; » exécute une tâche cron.
+    /// Fait la part de l'hôte : « cron &lt;ClasseTache&gt; &lt;args.xml&gt; » exécute une tâche cron,
+    /// « ui &lt;quoi&gt; » ouvre une fenêtre ou un contrôle de la bibliothèque.
     /// </summary>
     public static class Programme
     {
+        [STAThread]
         public static int Main(string[] args)
         {
+            if (args.Length >= 2 && args[0] == "ui")
+            {
+                Form fenetre = Fenetre(args[1]);
+                if (fenetre != null)
+                {
+                    Application.Run(fenetre);
+                    return 0;
+                }
+            }
             if (args.Length == 3 && args[0] == "cron")
             {
                 CronTache.CronTacheRunOutArgs res = Cron(args[1], args[2]);
@@ -19,8 +31,20 @@ namespace Exemple
                 Console.WriteLine("Message : " + res.Message);
                 return res.IsError ? 1 : 0;
             }
-            Console.Error.WriteLine("Usage : Exemple cron <ClasseTache> <args.xml>");
+            Console.Error.WriteLine("Usage : Exemple cron <ClasseTache> <args.xml> | Exemple ui file-impression");
             return 2;
+        }
+
+        /// <summary>La fenêtre demandée, telle que l'hôte l'ouvre.</summary>
+        public static Form Fenetre(string quoi)
+        {
+            switch (quoi)
+            {
+                case "file-impression":
+                    return new CronDesigner.LocalControls.FileImpressionViewer();
+                default:
+                    return null;
+            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using TemplateObjet.ParamsControl;
 namespace RepGestionBase
 {
     /// <summary>
-    /// Contexte d'accès à la base : une connexion PostgreSQL ouverte sur POLARIS_DB.
+    /// Contexte d'accès à la base : une connexion PostgreSQL sur POLARIS_DB, ouverte au premier usage.
     /// </summary>
     public class ContexteMetier : IDisposable
     {
@@ -37,7 +37,6 @@ namespace RepGestionBase
         {
             _ChaineConnexion = chaineConnexion;
             _Connexion = new NpgsqlConnection(chaineConnexion);
-            _Connexion.Open();
             Logs = ULog.AppLog;
         }
 
@@ -53,6 +52,9 @@ namespace RepGestionBase
         {
             get { return _UserParams ?? (_UserParams = new ParamsValues(this)); }
         }
+
+        /// <summary>API web du service de réplication.</summary>
+        public RepClient.Api.ApiClients APIs { get; } = new RepClient.Api.ApiClients();
 
         /// <summary>Suivi et annulation du traitement en cours.</summary>
         public ProgressTraitment ProgressTraitment { get; set; }
@@ -195,13 +197,24 @@ namespace RepGestionBase
                 Appliquer(lot);
         }
 
+        /// <summary>Connexion du contexte, ouverte au premier usage.</summary>
+        protected NpgsqlConnection Connexion
+        {
+            get
+            {
+                if (_Connexion.State == System.Data.ConnectionState.Closed)
+                    _Connexion.Open();
+                return _Connexion;
+            }
+        }
+
         /// <summary>
         /// Tient lieu de la file du réplicateur : les instructions sont appliquées tout de suite,
         /// dans une transaction.
         /// </summary>
         protected virtual void Appliquer(IEnumerable<Instruction> instructions)
         {
-            using (var transaction = _Connexion.BeginTransaction())
+            using (var transaction = Connexion.BeginTransaction())
             {
                 foreach (Instruction i in instructions)
                 {
@@ -221,7 +234,7 @@ namespace RepGestionBase
         /// </summary>
         protected NpgsqlCommand Commande(string sql, object[] args)
         {
-            var cmd = new NpgsqlCommand(null, _Connexion);
+            var cmd = new NpgsqlCommand(null, Connexion);
             cmd.CommandText = args == null || args.Length == 0 ? sql : Parametrer(cmd, sql, args);
             return cmd;
         }

@@ -10,6 +10,9 @@ namespace TemplateObjet
     {
         private readonly ManualResetEvent _Annulation = new ManualResetEvent(false);
 
+        /// <summary>Étapes affichées du traitement.</summary>
+        public ProgressStats Stats { get; } = new ProgressStats();
+
         /// <summary>Vrai une fois le traitement annulé.</summary>
         public bool IsCanceled
         {

@@ -1,0 +1,5 @@
+namespace IOLicence
+{
+    /// <summary>Mesure d'usage remontée au contrôle de licence (signature de ClientCore).</summary>
+    public class MetricData { }
+}

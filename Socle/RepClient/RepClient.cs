@@ -1,4 +1,0 @@
-// Espace de noms du client du service de réplication, importé par les tâches cron.
-namespace RepClient
-{
-}

@@ -1,0 +1,5 @@
+namespace ralrifen_Systeme.Utilitaire
+{
+    /// <summary>Définition d'une tâche cron (signature de ClientCore).</summary>
+    public class CronTaskDefinition { }
+}
