@@ -23,8 +23,10 @@ fi
 commepg "$PGBIN/initdb -D $PGDATA -A trust -U postgres" > /dev/null
 commepg "$PGBIN/pg_ctl -D $PGDATA -l $PGDATA/journal -w -o \"-p $PGPORT -k $PGDATA -c listen_addresses=127.0.0.1 -c timezone=UTC\" start" > /dev/null
 pids=""
+pop=""
 arreter() {
   [ -n "$pids" ] && kill $pids 2>/dev/null
+  [ -f "$pop/dovecot.conf" ] && /usr/sbin/dovecot -c "$pop/dovecot.conf" stop 2>/dev/null
   commepg "$PGBIN/pg_ctl -D $PGDATA -m fast stop" > /dev/null 2>&1
   rm -rf "$travail"
 }
@@ -42,7 +44,15 @@ python3 stubs/splio.py --port 8542 --data stubs/splio.json & pids="$pids $!"
 python3 stubs/repdaemon.py --port 8540 --cle polaris/secret --jeton jeton-de-test & pids="$pids $!"
 export POLARIS_SERVEUR=http://127.0.0.1:8540
 export SPLIO_URL=http://127.0.0.1:8542 SPLIO_APIKEY=cle-de-test
-for p in 8540 8541 8542; do
+# Serveur POP3 : Dovecot, un compte testeur / secret-pop3.
+pop="$travail/dovecot"
+mkdir -p "$pop/mail" "$pop/run" "$pop/state"
+echo "testeur:{PLAIN}secret-pop3" > "$pop/comptes"
+sed -e "s#@DOSSIER@#$pop#g" -e "s#@PORT@#11110#g" stubs/dovecot.conf > "$pop/dovecot.conf"
+chown -R dovecot "$pop/mail" 2>/dev/null
+/usr/sbin/dovecot -c "$pop/dovecot.conf"
+export POP3_PORT=11110
+for p in 8540 8541 8542 11110; do
   for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
 done
 

@@ -8,7 +8,7 @@ namespace Exemple
 {
     /// <summary>
     /// Fait la part de l'hôte : « cron &lt;ClasseTache&gt; &lt;args.xml&gt; » exécute une tâche cron,
-    /// « ui &lt;quoi&gt; » ouvre une fenêtre ou un contrôle de la bibliothèque.
+    /// « ui &lt;quoi&gt; [fichier] » ouvre une fenêtre ou un contrôle de la bibliothèque.
     /// </summary>
     public static class Programme
     {
@@ -17,7 +17,7 @@ namespace Exemple
         {
             if (args.Length >= 2 && args[0] == "ui")
             {
-                Form fenetre = Fenetre(args[1]);
+                Form fenetre = Fenetre(args[1], args.Length > 2 ? args[2] : null);
                 if (fenetre != null)
                 {
                     Application.Run(fenetre);
@@ -31,20 +31,69 @@ namespace Exemple
                 Console.WriteLine("Message : " + res.Message);
                 return res.IsError ? 1 : 0;
             }
-            Console.Error.WriteLine("Usage : Exemple cron <ClasseTache> <args.xml> | Exemple ui file-impression");
+            Console.Error.WriteLine("Usage : Exemple cron <ClasseTache> <args.xml>");
+            Console.Error.WriteLine("        Exemple ui file-impression | ui avomark <args.xml> | ui pop3");
             return 2;
         }
 
         /// <summary>La fenêtre demandée, telle que l'hôte l'ouvre.</summary>
-        public static Form Fenetre(string quoi)
+        public static Form Fenetre(string quoi, string fichier)
         {
             switch (quoi)
             {
                 case "file-impression":
                     return new CronDesigner.LocalControls.FileImpressionViewer();
+                case "avomark":
+                    return ParametresAvomark(fichier);
+                case "pop3":
+                    var pop3 = new CronDesigner.LocalControls.SOAPImportConfigurator { Name = "pop3", Configuration = null };
+                    return Hote("Compte POP3", pop3, null);
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// Paramètres de la tâche Avomark : le contrôle reçoit la dernière exécution sans erreur puis le
+        /// fichier ; OK écrit le fichier que la tâche lira.
+        /// </summary>
+        private static Form ParametresAvomark(string fichier)
+        {
+            var controle = new Splio.ArgsAvomark { Name = "avomark" };
+            using (var ctx = new ContexteMetier())
+                controle.SetLastExecution(DerniereExecutionSansErreur(ctx, "lansaVex.TacheAvomark"));
+            controle.LoadFromString(File.Exists(fichier) ? File.ReadAllText(fichier) : null);
+            return Hote("Paramètres de la tâche Avomark", controle, () => File.WriteAllText(fichier, controle.SaveToString()));
+        }
+
+        /// <summary>Fenêtre de l'hôte autour d'un contrôle, avec OK et Annuler.</summary>
+        private static Form Hote(string titre, Control controle, Action surOk)
+        {
+            var fenetre = new Form { Text = titre, Width = 760, Height = 560 };
+            var ok = new Button { Name = "ok", Text = "OK", Dock = DockStyle.Right, DialogResult = DialogResult.OK };
+            var annuler = new Button { Text = "Annuler", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
+            var bas = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+            bas.Controls.Add(ok);
+            bas.Controls.Add(annuler);
+            controle.Dock = DockStyle.Fill;
+            fenetre.Controls.Add(controle);
+            fenetre.Controls.Add(bas);
+            ok.Click += (s, e) =>
+            {
+                surOk?.Invoke();
+                fenetre.Close();
+            };
+            annuler.Click += (s, e) => fenetre.Close();
+            return fenetre;
+        }
+
+        /// <summary>Début de la dernière exécution sans erreur de la tâche ; jamais : le 01/01/1900, date « sans borne » du produit.</summary>
+        public static DateTime DerniereExecutionSansErreur(ContexteMetier ctx, string classe)
+        {
+            DateTime derniere = new DateTime(1900, 1, 1);
+            ctx.SqlForEach("SELECT max(date_debut) FROM cronexecution WHERE tache = {0} AND NOT iserror HAVING count(*) > 0",
+                d => derniere = d.GetDateTime(0), classe);
+            return derniere;
         }
 
         /// <summary>
@@ -59,11 +108,7 @@ namespace Exemple
             bool tlr = Environment.GetEnvironmentVariable("POLARIS_TLR") != "0";
             using (var ctx = new ContexteReplicateur(ContexteMetier.ChaineConnexion, tlr))
             {
-                // Jamais exécutée sans erreur : le 01/01/1900, date « sans borne » du produit.
-                DateTime derniere = new DateTime(1900, 1, 1);
-                ctx.SqlForEach("SELECT max(date_debut) FROM cronexecution WHERE tache = {0} AND NOT iserror HAVING count(*) > 0",
-                    d => derniere = d.GetDateTime(0), classe);
-                tache.Configurer(File.ReadAllText(fichierXml), derniere);
+                tache.Configurer(File.ReadAllText(fichierXml), DerniereExecutionSansErreur(ctx, classe));
 
                 DateTime debut = DateTime.Now;
                 CronTache.CronTacheRunOutArgs res = tache.Executer(ctx);

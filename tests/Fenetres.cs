@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Tests
@@ -27,6 +30,39 @@ namespace Tests
         public static T Controle<T>(Control racine, string nom) where T : Control
         {
             return (T)racine.Controls.Find(nom, true)[0];
+        }
+    
+        /// <summary>
+        /// Ferme les boîtes de message qui s'ouvrent pendant <paramref name="action"/> puis l'attente de
+        /// <paramref name="condition"/>, et rend leur titre et leur texte.
+        /// </summary>
+        public static List<string[]> Messages(Action action, Func<List<string[]>, bool> condition, int delaiMs = 15000)
+        {
+            var vus = new List<string[]>();
+            var minuterie = new System.Windows.Forms.Timer { Interval = 100 };
+            minuterie.Tick += (s, e) =>
+            {
+                foreach (Form f in new List<Form>(Application.OpenForms.Cast<Form>()))
+                {
+                    FieldInfo texte = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (texte == null)
+                        continue;
+                    vus.Add(new[] { f.Text, (string)texte.GetValue(f) });
+                    f.Close();
+                }
+            };
+            minuterie.Start();
+            try
+            {
+                action();
+                Attendre(() => condition(vus), delaiMs);
+            }
+            finally
+            {
+                minuterie.Stop();
+                minuterie.Dispose();
+            }
+            return vus;
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Tests
                 FileImpression.Prendre(ctx, "A", "Imprimante A", "POSTE2", "Travail 2");
                 FileImpression.Prendre(ctx, "B", "", "POSTE3", "Travail 3");
 
-                using (Form fenetre = Exemple.Programme.Fenetre("file-impression"))
+                using (Form fenetre = Exemple.Programme.Fenetre("file-impression", null))
                 {
                     fenetre.Show();
                     Label resume = Fenetres.Controle<Label>(fenetre, "vLabelResume");
