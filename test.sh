@@ -52,7 +52,9 @@ sed -e "s#@DOSSIER@#$pop#g" -e "s#@PORT@#11110#g" stubs/dovecot.conf > "$pop/dov
 chown -R dovecot "$pop/mail" 2>/dev/null
 /usr/sbin/dovecot -c "$pop/dovecot.conf"
 export POP3_PORT=11110
-for p in 8540 8541 8542 11110; do
+python3 stubs/imprimante.py --port 9100 --fichier "$travail/imprimante.epl" & pids="$pids $!"
+export IMPRIMANTE_FICHIER="$travail/imprimante.epl"
+for p in 8540 8541 8542 11110 9100; do
   for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
 done
 

@@ -32,7 +32,7 @@ namespace Exemple
                 return res.IsError ? 1 : 0;
             }
             Console.Error.WriteLine("Usage : Exemple cron <ClasseTache> <args.xml>");
-            Console.Error.WriteLine("        Exemple ui file-impression | ui avomark <args.xml> | ui pop3");
+            Console.Error.WriteLine("        Exemple ui file-impression | ui etiquette <no_article> | ui avomark <args.xml> | ui pop3");
             return 2;
         }
 
@@ -45,12 +45,31 @@ namespace Exemple
                     return new CronDesigner.LocalControls.FileImpressionViewer();
                 case "avomark":
                     return ParametresAvomark(fichier);
+                case "etiquette":
+                    return FicheEtiquette(fichier);
                 case "pop3":
                     var pop3 = new CronDesigner.LocalControls.SOAPImportConfigurator { Name = "pop3", Configuration = null };
                     return Hote("Compte POP3", pop3, null);
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// Le panneau d'étiquettes de la fiche de stock, comme la fiche l'ouvre : Init avec la fenêtre,
+        /// puis ChangeToModele avec l'article.
+        /// </summary>
+        private static Form FicheEtiquette(string noArticle)
+        {
+            var fenetre = new VegaControl.VForm { Text = "Etiquettes de l'article " + noArticle, Width = 290, Height = 190 };
+            var panneau = new FicheStock.Etiquette.EditEtiquette { Name = "etiquette", Dock = DockStyle.Fill };
+            fenetre.Controls.Add(panneau);
+            fenetre.Load += (s, e) =>
+            {
+                panneau.Init(fenetre);
+                panneau.ChangeToModele(noArticle);
+            };
+            return fenetre;
         }
 
         /// <summary>

@@ -192,3 +192,46 @@ CREATE TABLE tmpmodele (
     no_modele bigint,
     quarantaine integer NOT NULL DEFAULT 0
 );
+
+-- Articles : modèle (critmod -> modele), prix ; le modèle porte son format d'étiquette.
+ALTER TABLE article ADD COLUMN pv numeric(12,2) DEFAULT 0;
+
+CREATE TABLE critmod (
+    no_critmod bigint PRIMARY KEY,
+    no_modele bigint
+);
+
+CREATE TABLE modele (
+    no_modele bigint PRIMARY KEY,
+    libelle varchar(100),
+    no_etiquette varchar(20)
+);
+
+-- Formats d'étiquettes : planche de lignes x colonnes, tailles en mm, imprimante préférée.
+CREATE TABLE etiquette (
+    no_etiquette bigint PRIMARY KEY,
+    libelle varchar(100),
+    lignes integer NOT NULL DEFAULT 1,
+    colonnes integer NOT NULL DEFAULT 1,
+    largeur numeric(8,2) NOT NULL,
+    hauteur numeric(8,2) NOT NULL,
+    largeur_page numeric(8,2),
+    hauteur_page numeric(8,2),
+    imprimante varchar(100)
+);
+
+-- Imprimantes d'étiquettes proposées au choix (port : « IP:hôte:port »).
+CREATE TABLE imprimante (
+    no_imprimante bigint PRIMARY KEY,
+    libelle varchar(100),
+    port varchar(100)
+);
+
+-- Documents de stock et leurs lignes : mouvements, commandes clients, mouvements de magasin ;
+-- print compte les impressions d'étiquettes.
+CREATE TABLE entmvt (no_entmvt bigint PRIMARY KEY, print integer NOT NULL DEFAULT 0);
+CREATE TABLE ligmvt (no_ligmvt bigint PRIMARY KEY, no_entmvt bigint, no_article bigint, qte numeric(12,3));
+CREATE TABLE entcde (no_entcde bigint PRIMARY KEY, print integer NOT NULL DEFAULT 0);
+CREATE TABLE ligcde (no_ligcde bigint PRIMARY KEY, no_entcde bigint, no_article bigint, qte numeric(12,3));
+CREATE TABLE mvtmagasin (no_mvtmagasin bigint PRIMARY KEY, print integer NOT NULL DEFAULT 0);
+CREATE TABLE ligmvtmagasin (no_ligmvtmagasin bigint PRIMARY KEY, no_mvtmagasin bigint, no_article bigint, qte numeric(12,3));

@@ -64,5 +64,32 @@ namespace Tests
             }
             return vus;
         }
+    
+        /// <summary>
+        /// Lance <paramref name="action"/> qui ouvre une fenêtre modale de type <typeparamref name="T"/>, et
+        /// y répond par <paramref name="reponse"/> dès qu'elle est ouverte.
+        /// </summary>
+        public static void Modale<T>(Action action, Action<T> reponse) where T : Form
+        {
+            var minuterie = new System.Windows.Forms.Timer { Interval = 100 };
+            minuterie.Tick += (s, e) =>
+            {
+                T modale = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (modale == null)
+                    return;
+                minuterie.Stop();
+                reponse(modale);
+            };
+            minuterie.Start();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                minuterie.Stop();
+                minuterie.Dispose();
+            }
+        }
     }
 }

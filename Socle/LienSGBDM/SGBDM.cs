@@ -11,6 +11,15 @@ namespace LienSGBDM
     /// </summary>
     public static class SGBDM
     {
+        /// <summary>Connexions du poste à la base (POLARIS_DB).</summary>
+        public static ListeConnexions ListeConnexions
+        {
+            get { return new ListeConnexions(ContexteMetier.ChaineConnexion); }
+        }
+
+        /// <summary>Session du poste auprès du service de réplication ; null hors session.</summary>
+        public static RepClient.RepStream Replicateur { get; set; }
+
         /// <summary>
         /// Exécute <paramref name="action"/> en fond avec un contexte neuf, puis
         /// <paramref name="completed"/> sur le fil de <paramref name="owner"/> ; en cas d'erreur,

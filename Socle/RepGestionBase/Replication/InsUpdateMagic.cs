@@ -8,9 +8,14 @@ namespace RepGestionBase.Replication
     {
         private readonly string _Table;
         private readonly Field[] _Champs;
-        private readonly long _Id;
+        private readonly object _Id;
 
-        public InsUpdateMagic(string table, Field[] champs, long id)
+        public InsUpdateMagic(string table, Field[] champs, long id) : this(table, champs, (object)id) { }
+
+        /// <summary>La clé donnée en texte (numéro de document).</summary>
+        public InsUpdateMagic(string table, Field[] champs, string id) : this(table, champs, (object)id) { }
+
+        private InsUpdateMagic(string table, Field[] champs, object id)
         {
             _Table = table;
             _Champs = champs;
@@ -19,7 +24,7 @@ namespace RepGestionBase.Replication
 
         protected internal override void Preparer(NpgsqlCommand cmd)
         {
-            string set = string.Join(", ", _Champs.Select(f => f.Name + " = " + Parametre(cmd, f.Value)));
+            string set = string.Join(", ", _Champs.Select(f => f.Name + " = " + (f is UField ? f.Name + " " + ((UField)f).Op + " " : "") + Parametre(cmd, f.Value)));
             cmd.CommandText = string.Format("UPDATE {0} SET {1} WHERE no_{0} = {2}", _Table, set, Parametre(cmd, _Id));
         }
     }

@@ -1,0 +1,68 @@
+using System;
+using System.Windows.Forms;
+using AvForm;
+using Port;
+using RepGestionBase;
+using VegaControl;
+
+namespace Parametrage.PortUI
+{
+    /// <summary>
+    /// Choix d'une imprimante d'étiquettes parmi celles de la table imprimante ; le résultat est
+    /// rendu par ApresParentReactive, une fois la fenêtre propriétaire réactivée.
+    /// </summary>
+    public class SelectionImprimantes : VForm
+    {
+        private readonly ListBox _Liste = new ListBox { Name = "imprimantes", Dock = DockStyle.Fill };
+
+        public event EventHandler ApresParentReactive;
+
+        private class Imprimante
+        {
+            public string Libelle;
+            public string Port;
+
+            public override string ToString()
+            {
+                return Libelle;
+            }
+        }
+
+        public SelectionImprimantes()
+        {
+            Text = "Choix de l'imprimante";
+            Width = 360;
+            Height = 300;
+            var ok = new Button { Name = "ok", Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
+            var annuler = new Button { Name = "annuler", Text = "Annuler", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
+            var bas = new Panel { Dock = DockStyle.Bottom, Height = 30 };
+            bas.Controls.Add(ok);
+            bas.Controls.Add(annuler);
+            Controls.Add(_Liste);
+            Controls.Add(bas);
+            AcceptButton = ok;
+            CancelButton = annuler;
+            using (var ctx = new ContexteMetier())
+                ctx.SqlForEach("SELECT libelle, port FROM imprimante ORDER BY no_imprimante",
+                    d => _Liste.Items.Add(new Imprimante { Libelle = d.GetString(0), Port = d.GetString(1) }));
+        }
+
+        /// <summary>Port de l'imprimante choisie ; non paramétré sans choix.</summary>
+        public TOptionPort Port
+        {
+            get { return TOptionPort.Parse((_Liste.SelectedItem as Imprimante)?.Port); }
+        }
+
+        public string Libelle
+        {
+            get { return (_Liste.SelectedItem as Imprimante)?.Libelle; }
+        }
+
+        /// <summary>Ouvre le choix au-dessus de <paramref name="proprietaire"/>, puis lève ApresParentReactive.</summary>
+        public void ShowDialog(ThemeForm proprietaire)
+        {
+            base.ShowDialog(proprietaire);
+            ApresParentReactive?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
