@@ -60,7 +60,7 @@ done
 
 # --- Tests ---
 sortie="$travail/sortie"
-xvfb-run -a dotnet test tests/Tests.csproj 2>&1 | tee "$sortie"
+xvfb-run -a dotnet test tests/Tests.csproj "$@" 2>&1 | tee "$sortie"
 code=${PIPESTATUS[0]}
 
 ligne=$(grep -E "Failed: +[0-9]+, Passed: +[0-9]+" "$sortie" | tail -1)

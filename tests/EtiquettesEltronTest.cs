@@ -150,9 +150,12 @@ INSERT INTO parametres VALUES ('ParamsIEltronBon', '1'), ('ParamsIEltronPort', '
                     string.Join("\n", Lignes(edition)));
                 Assert.AreEqual(2, EtiquettesImprimees());
                 Assert.IsTrue(Fenetres.Attendre(() => FileImpression.Lister(ctx, PortImprimante).Count == 0));
+                Assert.IsTrue(Fenetres.Attendre(() => ListEdition.FormEdition == null, 15000));
 
                 // Annulation d'un travail en attente : il quitte la liste et son ticket est rendu.
                 autre = FileImpression.Prendre(ctx, PortImprimante, PortImprimante, "AUTREPOSTE", "autre");
+                ListEdition.FormEdition = edition = new ListEdition();
+                edition.Show();
                 edition.AddTypeEditionEtq(Travail("annule"));
                 BListView liste = Fenetres.Controle<BListView>(edition, "listeAvecBouton1");
                 Assert.IsTrue(Fenetres.Attendre(() => FileImpression.Lister(ctx, PortImprimante).Count == 2 && Lignes(edition).Any(l => l.Contains("annule | En attente de l'imprimante"))));

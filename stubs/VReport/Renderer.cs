@@ -26,8 +26,9 @@ namespace VReport.Renderer
             WindowsDocument.BeginPrint += (s, e) => _Page = 0;
             WindowsDocument.PrintPage += (s, e) =>
             {
+                // Unités de l'imprimante : centièmes de pouce.
                 if (Formater.Pages.Count > 0)
-                    Dessiner(e.Graphics, Formater.Pages[_Page]);
+                    Dessiner(e.Graphics, Formater.Pages[_Page], 100f / 25.4f);
                 _Page++;
                 e.HasMorePages = _Page < Formater.Pages.Count;
             };
@@ -37,18 +38,18 @@ namespace VReport.Renderer
 
         public System.Drawing.Printing.PrintDocument WindowsDocument { get; private set; }
 
-        /// <summary>Dessine une page, en mm.</summary>
-        public static void Dessiner(Graphics g, PageImprimable page)
+        /// <summary>Dessine une page ; <paramref name="echelle"/> : unités du dessin par mm.</summary>
+        public static void Dessiner(Graphics g, PageImprimable page, float echelle)
         {
-            g.PageUnit = GraphicsUnit.Millimeter;
-            using (var police = new Font(FontFamily.GenericSansSerif, 3f, GraphicsUnit.Millimeter))
-            using (var trait = new Pen(Color.Gray, 0.2f))
+            using (var police = new Font(FontFamily.GenericSansSerif, 3f * echelle, GraphicsUnit.World))
+            using (var trait = new Pen(Color.Gray))
             {
                 foreach (CaseImprimable c in page.Cases)
                 {
-                    g.DrawRectangle(trait, c.Zone.X, c.Zone.Y, c.Zone.Width, c.Zone.Height);
+                    RectangleF z = c.Zone;
+                    g.DrawRectangle(trait, z.X * echelle, z.Y * echelle, z.Width * echelle, z.Height * echelle);
                     for (int i = 0; i < c.Lignes.Length; i++)
-                        g.DrawString(c.Lignes[i], police, Brushes.Black, c.Zone.X + 1.5f, c.Zone.Y + 1.5f + i * 4f);
+                        g.DrawString(c.Lignes[i], police, Brushes.Black, (z.X + 1.5f) * echelle, (z.Y + 1.5f + i * 4.5f) * echelle);
                 }
             }
         }
@@ -109,11 +110,7 @@ namespace LienSGBDM.Impressions
                     BackColor = Color.White, Location = new Point(10, y),
                     Size = new Size((int)(tailles[i].Width * 3), (int)(tailles[i].Height * 3))
                 };
-                feuille.Paint += (s, e) =>
-                {
-                    e.Graphics.ScaleTransform(3f / e.Graphics.DpiX * 25.4f, 3f / e.Graphics.DpiY * 25.4f);
-                    VReport.Renderer.PrintDocument.Dessiner(e.Graphics, page);
-                };
+                feuille.Paint += (s, e) => VReport.Renderer.PrintDocument.Dessiner(e.Graphics, page, 3f);
                 Controls.Add(feuille);
                 y += feuille.Height + 10;
             }

@@ -45,11 +45,11 @@ FROM etiquette WHERE no_etiquette::text = {0}", d => format = new Etiquette
 
         /// <summary>
         /// Papier de la planche parmi ceux de l'imprimante (à 1 mm près), sinon un papier à ses
-        /// dimensions ; null sans dimensions de page.
+        /// dimensions ; null sans dimensions de page ou sans imprimante valable.
         /// </summary>
         public PaperSize ResolvePreferredPaperSize(PrinterSettings reglages)
         {
-            if (LargeurPage <= 0 || HauteurPage <= 0)
+            if (LargeurPage <= 0 || HauteurPage <= 0 || !reglages.IsValid)
                 return null;
             // Les PaperSize sont en centièmes de pouce.
             int largeur = (int)Math.Round(LargeurPage / 25.4m * 100), hauteur = (int)Math.Round(HauteurPage / 25.4m * 100);
