@@ -41,7 +41,7 @@ export POLARIS_LOGS="$travail/logs"
 python3 stubs/avomark.py --port 8541 --data stubs/avomark.json & pids="$!"
 export AVOMARK_HOST=http://127.0.0.1:8541
 python3 stubs/splio.py --port 8542 --data stubs/splio.json & pids="$pids $!"
-python3 stubs/repdaemon.py --port 8540 --cle polaris/secret --jeton jeton-de-test & pids="$pids $!"
+python3 stubs/repdaemon.py --port 8540 --port-rep 8550 --cle polaris/secret --jeton jeton-de-test & pids="$pids $!"
 export POLARIS_SERVEUR=http://127.0.0.1:8540
 export SPLIO_URL=http://127.0.0.1:8542 SPLIO_APIKEY=cle-de-test
 # Serveur POP3 : Dovecot, un compte testeur / secret-pop3.
@@ -54,7 +54,10 @@ chown -R dovecot "$pop/mail" 2>/dev/null
 export POP3_PORT=11110
 python3 stubs/imprimante.py --port 9100 --fichier "$travail/imprimante.epl" & pids="$pids $!"
 export IMPRIMANTE_FICHIER="$travail/imprimante.epl"
-for p in 8540 8541 8542 11110 9100; do
+mkdir -p "$travail/versions"
+python3 stubs/telechargement.py --port 8543 --dossier "$travail/versions" & pids="$pids $!"
+export TELECHARGEMENT_DOSSIER="$travail/versions"
+for p in 8540 8541 8542 11110 9100 8543 8550; do
   for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
 done
 

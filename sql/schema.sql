@@ -235,3 +235,7 @@ CREATE TABLE entcde (no_entcde bigint PRIMARY KEY, print integer NOT NULL DEFAUL
 CREATE TABLE ligcde (no_ligcde bigint PRIMARY KEY, no_entcde bigint, no_article bigint, qte numeric(12,3));
 CREATE TABLE mvtmagasin (no_mvtmagasin bigint PRIMARY KEY, print integer NOT NULL DEFAULT 0);
 CREATE TABLE ligmvtmagasin (no_ligmvtmagasin bigint PRIMARY KEY, no_mvtmagasin bigint, no_article bigint, qte numeric(12,3));
+
+-- Jetons de la réplication (vidés par TechUtils pour être regénérés par le service).
+CREATE TABLE rep_token (no_rep_token bigserial PRIMARY KEY, jeton varchar(100));
+CREATE TABLE rep_wanted_token (no_rep_wanted_token bigserial PRIMARY KEY, jeton varchar(100));

@@ -6,10 +6,14 @@ premier arrivé premier servi, durée de vie d'un ticket prolongée par l'interr
 la libération passe l'imprimante au suivant, un ticket inconnu ou expiré répond Perdu) ; une route d'envoi
 de flux (Service/AppLogPropagate, gardé) et une de réception (Service/DownloadAppLogs, qui le rend) ; les
 en-têtes X-API-Key / X-API-Token sont contrôlés quand ils sont présents ; une erreur répond {"Message": ...}.
+Routes /service/<nom>/stop et /start : tiennent lieu du gestionnaire de services, notés dans /service/journal.
 
-    python3 stubs/repdaemon.py --port 8540 [--cle uid/secret] [--jeton JETON]
+Port de réplication (--port-rep) : trames « longueur sur 4 octets + JSON » ; « hello » est accepté,
+« serverinfos » répond le certificat de test du service (repdaemon-cert.b64, DER en base 64).
+
+    python3 stubs/repdaemon.py --port 8540 [--port-rep 8550] [--cle uid/secret] [--jeton JETON]
 """
-import argparse, json, threading, time
+import argparse, json, os, socketserver, struct, threading, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlparse, parse_qs
 
@@ -60,6 +64,7 @@ class Gestionnaire(BaseHTTPRequestHandler):
     file = FileImpression()
     cles, jetons = set(), set()
     journal_recu = b""
+    services = []
 
     def log_message(self, fmt, *args):
         pass
@@ -106,6 +111,11 @@ class Gestionnaire(BaseHTTPRequestHandler):
             return self.repondre(200, "%d octets reçus" % len(corps))
         if route == "/api/Core/Service/DownloadAppLogs" and methode == "GET":
             return self.repondre(200, None, Gestionnaire.journal_recu)
+        if route == "/service/journal" and methode == "GET":
+            return self.repondre(200, Gestionnaire.services)
+        if route.startswith("/service/") and methode == "POST":
+            Gestionnaire.services.append(route[len("/service/"):])
+            return self.repondre(200, True)
         return self.repondre(404, {"Message": "Route inconnue : %s %s" % (methode, route)})
 
     def file_impression(self, methode, action, q, corps):
@@ -137,13 +147,49 @@ class Gestionnaire(BaseHTTPRequestHandler):
         return 404, {"Message": "Route inconnue : PrintQueue/%s" % action}
 
 
+class Replication(socketserver.BaseRequestHandler):
+    """Port de réplication : une réponse par trame reçue."""
+    certificat = open(os.path.join(os.path.dirname(os.path.abspath(__file__)), "repdaemon-cert.b64")).read().strip()
+
+    def lire(self, n):
+        donnees = b""
+        while len(donnees) < n:
+            m = self.request.recv(n - len(donnees))
+            if not m:
+                raise EOFError
+            donnees += m
+        return donnees
+
+    def handle(self):
+        try:
+            while True:
+                requete = json.loads(self.lire(struct.unpack(">i", self.lire(4))[0]))
+                if requete.get("commande") == "hello":
+                    reponse = {"code": "GlobalOK", "donnees": []}
+                elif requete.get("commande") == "serverinfos":
+                    xml = ('<?xml version="1.0"?><RepServerInfos><Nom>Service TLR de test</Nom>'
+                           '<PEMCertificate>%s</PEMCertificate></RepServerInfos>' % self.certificat)
+                    reponse = {"code": "GlobalOK", "donnees": [xml]}
+                else:
+                    reponse = {"code": "GlobalError", "donnees": ["commande inconnue : %s" % requete.get("commande")]}
+                octets = json.dumps(reponse).encode("utf-8")
+                self.request.sendall(struct.pack(">i", len(octets)) + octets)
+        except EOFError:
+            pass
+
+
 def main():
     p = argparse.ArgumentParser()
     p.add_argument("--port", type=int, default=8540)
+    p.add_argument("--port-rep", type=int, default=0, help="port de réplication (0 : fermé)")
     p.add_argument("--cle", action="append", default=[], help="clé d'API acceptée, uid/secret")
     p.add_argument("--jeton", action="append", default=[], help="jeton de session accepté")
     a = p.parse_args()
     Gestionnaire.cles, Gestionnaire.jetons = set(a.cle), set(a.jeton)
+    if a.port_rep:
+        socketserver.ThreadingTCPServer.allow_reuse_address = True
+        rep = socketserver.ThreadingTCPServer(("127.0.0.1", a.port_rep), Replication)
+        threading.Thread(target=rep.serve_forever, daemon=True).start()
     ThreadingHTTPServer(("127.0.0.1", a.port), Gestionnaire).serve_forever()
 
 

@@ -33,10 +33,11 @@ namespace Tests
         }
     
         /// <summary>
-        /// Ferme les boîtes de message qui s'ouvrent pendant <paramref name="action"/> puis l'attente de
-        /// <paramref name="condition"/>, et rend leur titre et leur texte.
+        /// Répond <paramref name="reponse"/> aux boîtes de message qui s'ouvrent pendant <paramref name="action"/>
+        /// puis l'attente de <paramref name="condition"/>, et rend leur titre et leur texte.
         /// </summary>
-        public static List<string[]> Messages(Action action, Func<List<string[]>, bool> condition, int delaiMs = 15000)
+        public static List<string[]> Messages(Action action, Func<List<string[]>, bool> condition, int delaiMs = 15000,
+            DialogResult reponse = DialogResult.OK)
         {
             var vus = new List<string[]>();
             var minuterie = new System.Windows.Forms.Timer { Interval = 100 };
@@ -48,7 +49,7 @@ namespace Tests
                     if (texte == null)
                         continue;
                     vus.Add(new[] { f.Text, (string)texte.GetValue(f) });
-                    f.Close();
+                    f.DialogResult = reponse;
                 }
             };
             minuterie.Start();

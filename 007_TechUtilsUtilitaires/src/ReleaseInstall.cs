@@ -46,7 +46,7 @@ namespace TechUtils.Utilitaires
             HttpClient httpCli = new HttpClient();
             Traitment.Stats.AddStep(new ProgressStep("Téléchargement de la version en cours", "Téléchargement de la version en cours", true));
             Traitment.Stats.ChangeGeneralProgression += new ProgressStats.ChangeGeneralProgressionEventHandler(Stats_ChangeGeneralProgression);
-            httpCli.Download(Traitment, "https://downloads.example/download.php?v=" + _ReleaseToInstall, Configuration.ZonePath.TrimEnd('\\') + "\\updates",true,10);
+            httpCli.Download(Traitment, Configuration.ReleaseServerURL + _ReleaseToInstall, Configuration.ZonePath.TrimEnd('\\') + "\\updates",true,10);
             RepDaemon.Utilitaires.GestionMiseAJour.PrepareACLForUpdate(Configuration.ZonePath.TrimEnd('\\') + "\\updates\\" + _ReleaseToInstall);
             Traitment.Stats.ChangeGeneralProgression -= new ProgressStats.ChangeGeneralProgressionEventHandler(Stats_ChangeGeneralProgression);
             Log("Téléchargement OK", LogType.Infos);

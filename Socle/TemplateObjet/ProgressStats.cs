@@ -10,6 +10,16 @@ namespace TemplateObjet
     {
         private readonly List<ProgressStep> _Etapes = new List<ProgressStep>();
 
+        public delegate void ChangeGeneralProgressionEventHandler(ProgressStats Stats, int Percent);
+
+        /// <summary>Avancement général du traitement, en pourcentage.</summary>
+        public event ChangeGeneralProgressionEventHandler ChangeGeneralProgression;
+
+        public void SetGeneralProgression(int pourcentage)
+        {
+            ChangeGeneralProgression?.Invoke(this, pourcentage);
+        }
+
         /// <summary>Levé quand les étapes changent ou doivent être redessinées.</summary>
         public event EventHandler Changed;
 

@@ -7,7 +7,10 @@ namespace logger
     /// </summary>
     public class UEG_Exception : Exception
     {
-        public UEG_Exception(int code, object[] args) : base("UEG_Exception " + code)
+        public UEG_Exception(int code, object[] args) : this(null, code, args) { }
+
+        /// <summary>Erreur codée causée par <paramref name="cause"/>.</summary>
+        public UEG_Exception(Exception cause, int code, object[] args) : base("UEG_Exception " + code, cause)
         {
             Code = code;
             Args = args;
