@@ -88,22 +88,23 @@ namespace Exemple
         /// <summary>Fenêtre de l'hôte autour d'un contrôle, avec OK et Annuler.</summary>
         private static Form Hote(string titre, Control controle, Action surOk)
         {
-            var fenetre = new Form { Text = titre, Width = 760, Height = 560 };
-            var ok = new Button { Name = "ok", Text = "OK", Dock = DockStyle.Right, DialogResult = DialogResult.OK };
-            var annuler = new Button { Text = "Annuler", Dock = DockStyle.Right, DialogResult = DialogResult.Cancel };
-            var bas = new Panel { Dock = DockStyle.Bottom, Height = 30 };
-            bas.Controls.Add(ok);
-            bas.Controls.Add(annuler);
-            controle.Dock = DockStyle.Fill;
-            fenetre.Controls.Add(controle);
-            fenetre.Controls.Add(bas);
-            ok.Click += (s, e) =>
+            var fenetre = new HoteControle { Text = titre, Width = 760, Height = 560 };
+            fenetre.Ajouter(controle);
+            fenetre.FormClosing += (s, e) =>
             {
-                surOk?.Invoke();
-                fenetre.Close();
+                if (fenetre.DialogResult == DialogResult.OK)
+                    surOk?.Invoke();
             };
-            annuler.Click += (s, e) => fenetre.Close();
             return fenetre;
+        }
+
+        private class HoteControle : VegaControl.VFormValidation
+        {
+            public void Ajouter(Control controle)
+            {
+                controle.Dock = DockStyle.Fill;
+                Contenu.Controls.Add(controle);
+            }
         }
 
         /// <summary>Début de la dernière exécution sans erreur de la tâche ; jamais : le 01/01/1900, date « sans borne » du produit.</summary>

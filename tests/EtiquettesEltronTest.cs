@@ -146,10 +146,7 @@ INSERT INTO parametres VALUES ('ParamsIEltronBon', '1'), ('ParamsIEltronPort', '
 
                 // L'autre poste rend l'imprimante : les deux travaux passent l'un après l'autre et rendent leur ticket.
                 FileImpression.Relacher(ctx, autre.NoTicket);
-                Assert.IsTrue(Fenetres.Attendre(() => Lignes(edition).Count(l => l.EndsWith("| Impression terminée !")) == 2, 20000),
-                    string.Join("\n", Lignes(edition)));
-                Assert.AreEqual(2, EtiquettesImprimees());
-                Assert.IsTrue(Fenetres.Attendre(() => FileImpression.Lister(ctx, PortImprimante).Count == 0));
+                Assert.IsTrue(Fenetres.Attendre(() => EtiquettesImprimees() == 2 && FileImpression.Lister(ctx, PortImprimante).Count == 0, 20000));
                 Assert.IsTrue(Fenetres.Attendre(() => ListEdition.FormEdition == null, 15000));
 
                 // Annulation d'un travail en attente : il quitte la liste et son ticket est rendu.

@@ -3,25 +3,17 @@ using VegaControl;
 
 namespace TechUtils.InterfaceUtiltaires
 {
-    /// <summary>Fenêtre de paramètres d'un utilitaire, avec OK et Annuler.</summary>
-    public class FenetreParametres : VForm
+    /// <summary>Fenêtre de paramètres d'un utilitaire : les champs l'un sous l'autre, OK et Annuler.</summary>
+    public class FenetreParametres : VFormValidation
     {
-        protected readonly FlowLayoutPanel Contenu = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, Padding = new Padding(8) };
+        protected readonly FlowLayoutPanel Champs = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, Padding = new Padding(8) };
 
         public FenetreParametres(string titre)
         {
             Text = titre;
             Width = 460;
             Height = 200;
-            var ok = new Button { Name = "ok", Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
-            var annuler = new Button { Name = "annuler", Text = "Annuler", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
-            var bas = new Panel { Dock = DockStyle.Bottom, Height = 30 };
-            bas.Controls.Add(ok);
-            bas.Controls.Add(annuler);
-            Controls.Add(Contenu);
-            Controls.Add(bas);
-            AcceptButton = ok;
-            CancelButton = annuler;
+            Contenu.Controls.Add(Champs);
         }
     }
 
@@ -31,7 +23,7 @@ namespace TechUtils.InterfaceUtiltaires
 
         public InterfaceChangementSuperviseur() : base("Changement du service superviseur")
         {
-            Contenu.Controls.Add(_Certificat);
+            Champs.Controls.Add(_Certificat);
         }
 
         public bool ChangeCertificat
@@ -47,9 +39,9 @@ namespace TechUtils.InterfaceUtiltaires
 
         public InterfaceRestauration() : base("Restauration de base de données")
         {
-            Contenu.Controls.Add(new Label { Text = "Fichier de sauvegarde :", AutoSize = true });
-            Contenu.Controls.Add(_Fichier);
-            Contenu.Controls.Add(_ReTag);
+            Champs.Controls.Add(new Label { Text = "Fichier de sauvegarde :", AutoSize = true });
+            Champs.Controls.Add(_Fichier);
+            Champs.Controls.Add(_ReTag);
         }
 
         public string Filename
@@ -69,8 +61,8 @@ namespace TechUtils.InterfaceUtiltaires
 
         public ReleaseChooser(IOLicence.IOLicence licence) : base("Installation de versions")
         {
-            Contenu.Controls.Add(new Label { Text = "Version à installer :", AutoSize = true });
-            Contenu.Controls.Add(_Version);
+            Champs.Controls.Add(new Label { Text = "Version à installer :", AutoSize = true });
+            Champs.Controls.Add(_Version);
         }
 
         public string ChoosenVersion

@@ -11,7 +11,7 @@ namespace Parametrage.PortUI
     /// Choix d'une imprimante d'étiquettes parmi celles de la table imprimante ; le résultat est
     /// rendu par ApresParentReactive, une fois la fenêtre propriétaire réactivée.
     /// </summary>
-    public class SelectionImprimantes : VForm
+    public class SelectionImprimantes : VFormValidation
     {
         private readonly ListBox _Liste = new ListBox { Name = "imprimantes", Dock = DockStyle.Fill };
 
@@ -33,15 +33,7 @@ namespace Parametrage.PortUI
             Text = "Choix de l'imprimante";
             Width = 360;
             Height = 300;
-            var ok = new Button { Name = "ok", Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };
-            var annuler = new Button { Name = "annuler", Text = "Annuler", DialogResult = DialogResult.Cancel, Dock = DockStyle.Right };
-            var bas = new Panel { Dock = DockStyle.Bottom, Height = 30 };
-            bas.Controls.Add(ok);
-            bas.Controls.Add(annuler);
-            Controls.Add(_Liste);
-            Controls.Add(bas);
-            AcceptButton = ok;
-            CancelButton = annuler;
+            Contenu.Controls.Add(_Liste);
             using (var ctx = new ContexteMetier())
                 ctx.SqlForEach("SELECT libelle, port FROM imprimante ORDER BY no_imprimante",
                     d => _Liste.Items.Add(new Imprimante { Libelle = d.GetString(0), Port = d.GetString(1) }));
