@@ -5,7 +5,8 @@ set -u
 cd "$(dirname "$0")"
 racine=$(pwd)
 export MONO_IOMAP=all
-export TZ=UTC
+# Un fuseau à l'ouest d'UTC, pour le processus comme pour la base : un décalage d'heure ne passe pas inaperçu.
+export TZ=America/Martinique
 travail=$(mktemp -d /tmp/polaris-test.XXXXXX)
 chmod 755 "$travail"
 
@@ -21,7 +22,7 @@ else
   commepg() { bash -c "$*"; }
 fi
 commepg "$PGBIN/initdb -D $PGDATA -A trust -U postgres" > /dev/null
-commepg "$PGBIN/pg_ctl -D $PGDATA -l $PGDATA/journal -w -o \"-p $PGPORT -k $PGDATA -c listen_addresses=127.0.0.1 -c timezone=UTC\" start" > /dev/null
+commepg "$PGBIN/pg_ctl -D $PGDATA -l $PGDATA/journal -w -o \"-p $PGPORT -k $PGDATA -c listen_addresses=127.0.0.1 -c timezone=$TZ\" start" > /dev/null
 pids=""
 pop=""
 arreter() {

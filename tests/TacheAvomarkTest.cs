@@ -145,6 +145,17 @@ INSERT INTO cachemembre (no_membre, prefix, cle) VALUES (7201, 'avomark-carte', 
         }
 
         [TestMethod]
+        public void TestMaintenantBaseEnHeureLocale()
+        {
+            // test.sh fait tourner processus et base à l'ouest d'UTC : now() doit revenir à l'heure de DateTime.Now.
+            using (var ctx = new ContexteMetier())
+            {
+                DateTime maintenant = TacheAvomark.MaintenantBase(ctx).AddMinutes(2);
+                Assert.IsTrue(Math.Abs((maintenant - DateTime.Now).TotalSeconds) < 5, maintenant.ToString("o") + " / " + DateTime.Now.ToString("o"));
+            }
+        }
+
+        [TestMethod]
         public void TestConditionsDeDepart()
         {
             Environment.SetEnvironmentVariable("POLARIS_TLR", "0");

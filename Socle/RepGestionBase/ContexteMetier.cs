@@ -31,6 +31,12 @@ namespace RepGestionBase
             }
         }
 
+        static ContexteMetier()
+        {
+            // Les timestamp with time zone (now()...) reviennent en heure locale, comme le code les compare aux colonnes timestamp.
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+        }
+
         public ContexteMetier() : this(ChaineConnexion) { }
 
         public ContexteMetier(string chaineConnexion)
