@@ -224,9 +224,17 @@ INSERT INTO rep_token VALUES ('a'); INSERT INTO rep_wanted_token VALUES ('b');",
         [TestMethod]
         public void TestRechercheHba()
         {
-            string dossier = Path.Combine(Directory.GetLogicalDrives()[0], "Program Files", "PostgreSQL", "15", "data");
+            string racine = Path.Combine(Directory.GetLogicalDrives()[0], "Program Files");
+            string dossier = Path.Combine(racine, "PostgreSQL", "15", "data");
+            string fichier = Path.Combine(dossier, "pg_hba.conf");
+            // Le plus haut des dossiers que le test crée : seul lui est supprimé à la fin, avec ce qu'il contient.
+            string cree = null;
+            for (string d = dossier; d != Path.GetDirectoryName(racine) && !Directory.Exists(d); d = Path.GetDirectoryName(d))
+                cree = d;
+            bool fichierCree = !File.Exists(fichier);
             Directory.CreateDirectory(dossier);
-            File.WriteAllText(Path.Combine(dossier, "pg_hba.conf"), "local all all trust\n");
+            if (fichierCree)
+                File.WriteAllText(fichier, "local all all trust\n");
             try
             {
                 using (var fenetre = new MainForm(Service(true, PortRepFerme)))
@@ -237,13 +245,16 @@ INSERT INTO rep_token VALUES ('a'); INSERT INTO rep_wanted_token VALUES ('b');",
                     recherche.Finished += (s, e) => fini = true;
                     recherche.InitAndRun(fenetre, null);
                     Assert.IsTrue(Fenetres.Attendre(() => fini, 60000));
-                    Assert.AreEqual(Path.Combine(dossier, "pg_hba.conf"), recherche.PgHbaFound);
+                    Assert.AreEqual(fichier, recherche.PgHbaFound);
                     CollectionAssert.Contains(fenetre.Journal, string.Format("1 fichier trouvé dans «{0}»", recherche.PgHbaFound));
                 }
             }
             finally
             {
-                Directory.Delete(Path.Combine(Directory.GetLogicalDrives()[0], "Program Files"), true);
+                if (cree != null)
+                    Directory.Delete(cree, true);
+                else if (fichierCree)
+                    File.Delete(fichier);
             }
         }
     }
