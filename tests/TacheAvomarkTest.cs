@@ -150,8 +150,10 @@ INSERT INTO cachemembre (no_membre, prefix, cle) VALUES (7201, 'avomark-carte', 
             // test.sh fait tourner processus et base à l'ouest d'UTC : now() doit revenir à l'heure de DateTime.Now.
             using (var ctx = new ContexteMetier())
             {
+                DateTime avant = DateTime.Now.AddSeconds(-1);
                 DateTime maintenant = TacheAvomark.MaintenantBase(ctx).AddMinutes(2);
-                Assert.IsTrue(Math.Abs((maintenant - DateTime.Now).TotalSeconds) < 5, maintenant.ToString("o") + " / " + DateTime.Now.ToString("o"));
+                DateTime apres = DateTime.Now;
+                Assert.IsTrue(maintenant >= avant && maintenant <= apres, maintenant.ToString("o") + " / " + apres.ToString("o"));
             }
         }
 
