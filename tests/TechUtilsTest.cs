@@ -77,8 +77,13 @@ INSERT INTO rep_token VALUES ('a'); INSERT INTO rep_wanted_token VALUES ('b');",
             };
         }
 
-        /// <summary>Lance l'utilitaire depuis la fenêtre, répond à la question de licence, puis au dialogue de l'utilitaire.</summary>
-        private static List<string> Lancer<T>(RepConfig service, string utilitaire, DialogResult licence, Action<T> dialogue) where T : Form
+        /// <summary>
+        /// Lance l'utilitaire depuis la fenêtre, répond à la question de licence, puis au dialogue de l'utilitaire.
+        /// Quand son Run échoue (<paramref name="echecDuRun"/>), attend aussi la boîte « Erreur » du traitement,
+        /// qui s'ouvre après la réactivation du bouton.
+        /// </summary>
+        private static List<string> Lancer<T>(RepConfig service, string utilitaire, DialogResult licence, Action<T> dialogue,
+            bool echecDuRun = false) where T : Form
         {
             using (var fenetre = new MainForm(service))
             {
@@ -87,15 +92,16 @@ INSERT INTO rep_token VALUES ('a'); INSERT INTO rep_wanted_token VALUES ('b');",
                 liste.SelectedItem = liste.Items.Cast<object>().Single(u => u.ToString() == utilitaire);
                 Button lancer = Fenetres.Controle<Button>(fenetre, "lancer");
                 Action clic = lancer.PerformClick;
-                var questions = Fenetres.Messages(dialogue == null ? clic : () => Fenetres.Modale(clic, dialogue), m => lancer.Enabled, 60000, licence);
+                var questions = Fenetres.Messages(dialogue == null ? clic : () => Fenetres.Modale(clic, dialogue), m => lancer.Enabled && (!echecDuRun || m.Any(q => q[0] == "Erreur")), 60000, licence);
                 Assert.AreEqual("Attention !", questions[0][0]);
                 return fenetre.Journal;
             }
         }
 
-        private static List<string> Lancer(RepConfig service, string utilitaire, DialogResult licence = DialogResult.Yes)
+        private static List<string> Lancer(RepConfig service, string utilitaire, DialogResult licence = DialogResult.Yes,
+            bool echecDuRun = false)
         {
-            return Lancer<Form>(service, utilitaire, licence, null);
+            return Lancer<Form>(service, utilitaire, licence, null, echecDuRun);
         }
 
         [TestMethod]
@@ -137,7 +143,7 @@ INSERT INTO rep_token VALUES ('a'); INSERT INTO rep_wanted_token VALUES ('b');",
             // Service secondaire : refus avant de lancer ; port de réplication ouvert : refus ; fermé : jetons vidés.
             List<string> journal = Lancer(Service(false, PortRepFerme), "Regénération des jetons");
             CollectionAssert.Contains(journal, "    ERR -> Cet utilitaire ne concerne que le service TLR. Vous semblez souhaiter l'utiliser sur un service secondaire ?!");
-            journal = Lancer(Service(true, PortRepOuvert), "Regénération des jetons");
+            journal = Lancer(Service(true, PortRepOuvert), "Regénération des jetons", echecDuRun: true);
             CollectionAssert.Contains(journal, "    ERR -> Cet utilitaire nécessite que le service de réplication soit éteint pour fonctionner !");
             Assert.AreEqual(1L, Lire("SELECT count(*) FROM rep_token"));
 
@@ -212,11 +218,11 @@ INSERT INTO rep_token VALUES ('a'); INSERT INTO rep_wanted_token VALUES ('b');",
                 Fenetres.Controle<Button>(d, "ok").PerformClick();
             };
             // Port de réplication ouvert : refus d'abord.
-            List<string> journal = Lancer(Service(true, PortRepOuvert), "Restauration de base de données", DialogResult.Yes, choisir);
+            List<string> journal = Lancer(Service(true, PortRepOuvert), "Restauration de base de données", DialogResult.Yes, choisir, true);
             CollectionAssert.Contains(journal, "    ERR -> Cet utilitaire nécessite que le service de réplication soit éteint pour fonctionner !");
 
             // Sans licence acceptée, rien n'est programmé et le journal montre l'erreur.
-            journal = Lancer(Service(true, PortRepFerme), "Restauration de base de données", DialogResult.Yes, choisir);
+            journal = Lancer(Service(true, PortRepFerme), "Restauration de base de données", DialogResult.Yes, choisir, true);
             Assert.IsTrue(journal.Any(l => l.StartsWith("    ERR -> ")), string.Join("\n", journal));
             Assert.IsFalse(Directory.GetFiles(_Zone, "bdd-restore-file-*").Any());
         }
