@@ -144,6 +144,62 @@ INSERT INTO cachemembre (no_membre, prefix, cle) VALUES (7201, 'avomark-carte', 
             Assert.AreEqual(2, BaseDeTest.Lire("SELECT quarantaine FROM bon WHERE transac_guid = 'avomark-b0000000-0000-0000-0000-000000000001'"));
         }
 
+        /// <summary>Clients, adresse et famille modifiés il y a une demi-heure ; bornes d'il y a une heure.</summary>
+        private const string DonneesAnciennes = @"UPDATE familleclient SET t_lastmaj = now() - interval '1 hour';
+UPDATE adresses SET t_lastmaj = now() - interval '1 hour';
+UPDATE membre SET t_lastmodif = now() - interval '30 minute', t_lastmaj = now() - interval '30 minute';
+INSERT INTO internaldatas SELECT n, to_char(now() - interval '1 hour', 'YYYY-MM-DD HH24:MI:SS')
+ FROM unnest(ARRAY['avomark_client_date', 'avomark_vente_date', 'avomark_purge_date']) n;";
+
+        [TestMethod]
+        public void TestSimulationPuisPassageReel()
+        {
+            AvomarkApi api = Api();
+            string parti = api.CreateCustomer(new AvomarkApi.Customer { Code = "7302", Lastname = "Parti" }, null).Id.ToString();
+            BaseDeTest.Executer(@"INSERT INTO membre (no_membre, no_familleclient, nom, mail, quarantaine) VALUES
+ (7301, 1, 'simule', 'simule@test.fr', 0), (7302, 1, 'parti', 'parti@test.fr', 1);
+INSERT INTO cachemembre (no_membre, prefix, cle) VALUES (7302, 'avomark', '" + parti + @"');
+INSERT INTO carte (no_carte, no_membre) VALUES (30, 7301);
+INSERT INTO entvte VALUES (3, 1, now());
+INSERT INTO ligvte (no_ligvte, no_entvte, no_carte, heure, pvtttc, t_lastmodif) VALUES (4343, 3, 30, now(), 12, now() - interval '30 minute');
+INSERT INTO detvte VALUES (3, 4343, 1, 1, 12, 12, 0, 0, 'Ceinture');" + DonneesAnciennes);
+
+            // La simulation lit sans écrire, ni chez Avomark ni dans les bornes de reprise.
+            CronArgsAvomark simulation = Args(true, true, false);
+            simulation.ModeSimulation = true;
+            CronTache.CronTacheRunOutArgs res = Lancer(simulation);
+            Assert.IsFalse(res.IsError, res.Message);
+            StringAssert.StartsWith(res.Message, "Avomark - clients 1 créés");
+            Assert.IsNotNull(api.GetCustomerById(parti));
+
+            // Le passage réel qui suit envoie ce que la simulation n'a fait que lire.
+            res = Lancer(Args(true, true, false));
+            Assert.IsFalse(res.IsError, res.Message);
+            StringAssert.StartsWith(res.Message, "Avomark - clients 1 créés");
+            StringAssert.Contains(res.Message, " - ventes 1 / 0 ignorées / 0 err");
+            Assert.IsNotNull(api.GetCustomerByCode("7301"));
+            Assert.IsNull(api.GetCustomerById(parti));
+        }
+
+        [TestMethod]
+        public void TestRepriseCompleteAvecUnClientEnErreur()
+        {
+            // L'année de naissance mal saisie met ce client en erreur à chaque passage.
+            BaseDeTest.Executer(@"INSERT INTO membre (no_membre, no_familleclient, nom, mail, jj1, mm1, aa1) VALUES
+ (7401, 1, 'errone', 'errone@test.fr', 1, 2, 19850), (7402, 1, 'sain', 'sain@test.fr', NULL, NULL, NULL);" + DonneesAnciennes);
+            CronArgsAvomark reprise = Args(true, false, false);
+            reprise.RepriseClients = DateTime.Now.AddMinutes(-3);
+
+            CronTache.CronTacheRunOutArgs res = Lancer(reprise);
+            Assert.IsTrue(res.IsError, res.Message);
+            StringAssert.Contains(res.Message, "clients 1 créés / 0 màj / 0 ignorés / 1 err");
+
+            // La reprise demandée est faite : le passage suivant est incrémental, malgré l'erreur du précédent.
+            res = Lancer(reprise);
+            Assert.IsFalse(res.IsError, res.Message);
+            StringAssert.StartsWith(res.Message, "Avomark - clients 0 créés / 0 màj / 0 ignorés / 0 err");
+        }
+
         [TestMethod]
         public void TestMaintenantBaseEnHeureLocale()
         {

@@ -82,14 +82,17 @@ INSERT INTO membre (no_membre, no_familleclient, nom, mail) VALUES (101, 1, 'A',
         [TestMethod]
         public void TestTache10Mag()
         {
-            // Famille 1 : ses dix ventes sont au magasin 2 ; famille 2 : partagées entre 2 et 3.
-            BaseDeTest.Executer(@"INSERT INTO familleclient (no_familleclient, no_magasin) VALUES (1, 1), (2, 1);
-INSERT INTO membre (no_membre, no_familleclient, nom) VALUES (101, 1, 'A'), (201, 2, 'B');
-INSERT INTO carte (no_carte, no_membre) VALUES (11, 101), (21, 201);
-INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (1, 2, now() - interval '10 day'), (2, 3, now() - interval '10 day');
+            // Famille 1 : ses dix ventes sont au magasin 2 ; famille 2 : partagées entre 2 et 3 ;
+            // famille 3 : dix anciennes au magasin 2, ses dix dernières au magasin 3.
+            BaseDeTest.Executer(@"INSERT INTO familleclient (no_familleclient, no_magasin) VALUES (1, 1), (2, 1), (3, 1);
+INSERT INTO membre (no_membre, no_familleclient, nom) VALUES (101, 1, 'A'), (201, 2, 'B'), (301, 3, 'C');
+INSERT INTO carte (no_carte, no_membre) VALUES (11, 101), (21, 201), (31, 301);
+INSERT INTO entvte (no_entvte, no_magasin, date_vte) VALUES (1, 2, now() - interval '10 day'), (2, 3, now() - interval '10 day'),
+ (3, 2, now() - interval '200 day');
 INSERT INTO ligvte (no_ligvte, no_entvte, no_carte, annulation)
  SELECT g, 1, 11, false FROM generate_series(1, 10) g
- UNION ALL SELECT 100 + g, CASE WHEN g <= 5 THEN 1 ELSE 2 END, 21, false FROM generate_series(1, 10) g;");
+ UNION ALL SELECT 100 + g, CASE WHEN g <= 5 THEN 1 ELSE 2 END, 21, false FROM generate_series(1, 10) g
+ UNION ALL SELECT 300 + g, CASE WHEN g <= 10 THEN 3 ELSE 2 END, 31, false FROM generate_series(1, 20) g;");
             var args = new CronArgs10Mag();
             args.Magasins.AddRange(new[] { "1", "2", "3" });
 
@@ -98,7 +101,8 @@ INSERT INTO ligvte (no_ligvte, no_entvte, no_carte, annulation)
             Assert.IsFalse(res.IsError, res.Message);
             Assert.AreEqual(2L, BaseDeTest.Lire("SELECT no_magasin FROM familleclient WHERE no_familleclient = 1"));
             Assert.AreEqual(1L, BaseDeTest.Lire("SELECT no_magasin FROM familleclient WHERE no_familleclient = 2"));
-            StringAssert.Contains(File.ReadAllText(ULog.AppLog.Chemin), "Nombre de familles clients à mettre à jour : 1");
+            Assert.AreEqual(3L, BaseDeTest.Lire("SELECT no_magasin FROM familleclient WHERE no_familleclient = 3"));
+            StringAssert.Contains(File.ReadAllText(ULog.AppLog.Chemin), "Nombre de familles clients à mettre à jour : 2");
         }
     }
 }

@@ -129,7 +129,7 @@ namespace TestsUnitaire
                 {
                     contact.lastname = "test3";
                     // Prérequis, l'objet existe déjà, on modifie un champs modifiable
-                    contact = api.SetContact(contact, "1");
+                    contact = api.SetContact(contact, "2");
                 }
             }
             catch (Exception ex)
@@ -193,7 +193,7 @@ namespace TestsUnitaire
 
                         contact_id = "1",
                         store_external_id = "1",
-                        ordered_at = DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"),
+                        ordered_at = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                         products = new SplioUIAPI.products[]
                         {
                             new SplioUIAPI.products()

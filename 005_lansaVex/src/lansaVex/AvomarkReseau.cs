@@ -42,6 +42,8 @@ namespace lansaVex
                         dejaReauthentifie = true;
                         ctx.Logs.Warning("Avomark {0} : HTTP {1}, ré-authentification",
                             contexte, code);
+                        // The error response is closed so that its connection is not held.
+                        reponse.Close();
                         reauth();
                         // The re-authenticated call does not use up a retry attempt.
                         continue;
@@ -59,6 +61,7 @@ namespace lansaVex
                         ctx.Logs.Warning("Avomark {0} : HTTP {1}, nouvelle tentative dans {2} ms",
                             contexte, code, attente);
                         tentatives++;
+                        reponse?.Close();
                         System.Threading.Thread.Sleep(attente);
                         continue;
                     }

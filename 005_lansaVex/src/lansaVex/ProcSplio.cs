@@ -284,10 +284,10 @@ GROUP BY tel  HAVING count(*) > 1", RepCommon.StringSQL.GenerationIN((_Configura
             OutArgs.IsError = false;
             try
             {
-                // For each family, the subquery takes ten sale lines that are not cancelled, from
-                // configured stores, dated after RefDate. It returns a store only if all ten come
-                // from it (count > 9). The family is kept only when that store differs from its
-                // current one.
+                // For each family, the subquery takes its ten latest sale lines that are not
+                // cancelled, from configured stores, dated after RefDate. It returns a store only if
+                // all ten come from it (count > 9). The family is kept only when that store differs
+                // from its current one.
                 Instructions ins = new Instructions();
                 (ctx as ContexteMetier).SQLReader(string.Format(@"select distinct fc.no_familleclient, (SELECT no_magasin 
 FROM (
@@ -296,7 +296,7 @@ LEFT JOIN membre as mm USING(no_membre)
 LEFT JOIN ligvte as l USING(no_carte)
 LEFT JOIN entvte as e USING(no_entvte)
 WHERE mm.no_familleclient = fc.no_familleclient and e.no_magasin In({1}) and not l.annulation  and e.date_vte > '{2}'    
-ORDER BY date_vte, no_ligvte desc
+ORDER BY date_vte desc, no_ligvte desc
 LIMIT 10) as v
 GROUP BY no_magasin 
  HAVING count(*) > 9
@@ -311,7 +311,7 @@ LEFT JOIN membre as mm USING(no_membre)
 LEFT JOIN ligvte as l USING(no_carte)
 LEFT JOIN entvte as e USING(no_entvte)
 WHERE mm.no_familleclient = fc.no_familleclient and e.no_magasin In({1}) and not l.annulation and e.date_vte > '{2}'  
-ORDER BY date_vte, no_ligvte desc
+ORDER BY date_vte desc, no_ligvte desc
 LIMIT 10) as v
 GROUP BY no_magasin 
  HAVING count(*) > 9

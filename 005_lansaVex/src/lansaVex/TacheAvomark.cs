@@ -411,8 +411,11 @@ WHERE fc.no_magasin IN ({1}) AND m.quarantaine = 0 ";
 
             // A full resume is requested by setting RepriseClients later than the last run without
             // errors; it only applies once, since after a successful run the parameter is no
-            // longer later.
-            bool reprise = _Configuration.RepriseClients > LastExecutionWithoutErrorBase;
+            // longer later, and a run with errors finds the cursor at the floor (pass under way)
+            // or later than the request (pass finished).
+            DateTime curseurAvant = LireRefDate(ctx, CleClientDate);
+            bool reprise = _Configuration.RepriseClients > LastExecutionWithoutErrorBase
+                && curseurAvant > DatePlancher && curseurAvant < _Configuration.RepriseClients;
             DateTime maintenant = MaintenantBase(ctx);
 
             if (reprise)
@@ -442,7 +445,8 @@ WHERE fc.no_magasin IN ({1}) AND m.quarantaine = 0 ";
             bool termine = ParcourirClients(ctx, magasins, modeReprise,
                 ref curseurDate, ref curseurId, ref erreur);
 
-            if (termine)
+            // A simulation writes no cursor, so that the next real run sends what it only read.
+            if (termine && !_Configuration.ModeSimulation)
             {
                 // The "now" read at the start of the phase becomes the next bound, not the date of
                 // the last row, so that modifications made during the pass are read again next
@@ -560,8 +564,11 @@ WHERE fc.no_magasin IN ({1}) AND m.quarantaine = 0 ";
             return complet;
         }
 
-        static void EcrireCurseurClients(ContexteMetier ctx, bool modeReprise, DateTime curseurDate, long curseurId)
+        void EcrireCurseurClients(ContexteMetier ctx, bool modeReprise, DateTime curseurDate, long curseurId)
         {
+            // A simulation leaves the cursor where it was.
+            if (_Configuration.ModeSimulation)
+                return;
             EcrireRef(ctx, CleClientId, curseurId.ToString());
             // The date is written only in incremental mode, so that it stays at or below
             // DatePlancher and the next run carries on in full resume mode with the saved id.
@@ -859,9 +866,10 @@ WHERE ma.nomtable = 'membre' AND ma.t_lastmodif >= '{1}'", PrefixClient, borne),
                 }
             }
 
-            // After any error the bound stays put, so all candidates are looked at again on the
-            // next run; those already handled no longer have a link and are no longer returned.
-            if (!erreur)
+            // After any error, or in simulation, the bound stays put, so all candidates are looked at
+            // again on the next run; those already handled no longer have a link and are no longer
+            // returned.
+            if (!erreur && !_Configuration.ModeSimulation)
                 EcrireRefDate(ctx, ClePurgeDate, maintenant);
             return erreur;
         }
@@ -1337,7 +1345,10 @@ ORDER BY d.no_detvte";
             if (!OperationAutorisee(ctx))
                 return true;
 
-            bool reprise = _Configuration.RepriseVentes > LastExecutionWithoutErrorBase;
+            // Same rule as for clients: the full resume applies once, even if a sale fails.
+            DateTime curseurAvant = LireRefDate(ctx, CleVenteDate);
+            bool reprise = _Configuration.RepriseVentes > LastExecutionWithoutErrorBase
+                && curseurAvant > DatePlancher && curseurAvant < _Configuration.RepriseVentes;
             DateTime maintenant = MaintenantBase(ctx);
 
             if (reprise)
@@ -1359,7 +1370,7 @@ ORDER BY d.no_detvte";
 
             bool termine = ParcourirVentes(ctx, magasins, modeReprise, ref curseurDate, ref curseurId, ref erreur);
 
-            if (termine)
+            if (termine && !_Configuration.ModeSimulation)
             {
                 EcrireRefDate(ctx, CleVenteDate, maintenant);
                 EcrireRef(ctx, CleVenteId, "0");
@@ -1488,13 +1499,14 @@ WHERE e.no_magasin IN ({0})
                         }
 
                         // For sales the bound is written after every line, because a replayed sale
-                        // is only deduplicated by Avomark (409).
+                        // is only deduplicated by Avomark (409); a simulation writes none.
                         curseurId = ticket.NoLigVte;
                         curseurDate = ticket.TRef;
-                        EcrireRef(ctx, CleVenteId, curseurId.ToString());
+                        if (!_Configuration.ModeSimulation)
+                            EcrireRef(ctx, CleVenteId, curseurId.ToString());
                         // Same rule as for clients: in full resume mode the saved date must stay
                         // at the floor to keep that mode when resuming.
-                        if (!modeReprise)
+                        if (!modeReprise && !_Configuration.ModeSimulation)
                             EcrireRefDate(ctx, CleVenteDate, curseurDate);
 
                         traites++;
