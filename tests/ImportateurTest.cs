@@ -59,16 +59,19 @@ namespace Tests
                 Assert.IsTrue((bool)json["isFTaille"]);
                 Assert.AreEqual(5m, (decimal)json["QteCde"]);
 
-                // Mise à jour : les propriétés de type libellé étendu deviennent 1/0, le fournisseur est celui de la marque.
+                // Mise à jour : les booléens deviennent 1/0, un libellé étendu garde son texte ou, vide, prend sa formule ;
+                // le fournisseur est celui de la marque.
                 BaseDeTest.Executer(@"UPDATE tmpmodele SET quarantaine = 1;
 INSERT INTO parametres VALUES ('ParamsModTypePropriete1', '1'), ('ParamsModTypePropriete2', '7'), ('ParamsModTypePropriete3', '1'),
- ('ParamsCritTypePropriete1', '1');");
+ ('ParamsModFormulePropriete3', '<Marque:upper>'), ('ParamsCritTypePropriete1', '7');");
                 var importateur = new IModeleNew();
                 importateur.dicMarque.Add(7, new GroupRef { No = 99 });
-                importateur.UpdateTmpModele(ctx, no, Modele(), new GroupRef { No = 12 }, "mise à jour");
+                StructureModele maj = Modele();
+                maj.ProprieteModele[2] = "";
+                importateur.UpdateTmpModele(ctx, no, maj, new GroupRef { No = 12 }, "mise à jour");
 
                 json = JObject.Parse((string)BaseDeTest.Lire("SELECT modele FROM tmpmodele"));
-                CollectionAssert.AreEqual(new[] { "1", "true", "0" }, json["ProprieteModele"].ToObject<string[]>());
+                CollectionAssert.AreEqual(new[] { "Coton bio", "1", "BLEU MARINE" }, json["ProprieteModele"].ToObject<string[]>());
                 CollectionAssert.AreEqual(new[] { "0" }, json["ProprieteCritmod"].ToObject<string[]>());
                 Assert.AreEqual(99L, BaseDeTest.Lire("SELECT no_fournisseur FROM tmpmodele"));
                 Assert.AreEqual(0, BaseDeTest.Lire("SELECT quarantaine FROM tmpmodele"));

@@ -22,9 +22,10 @@ namespace mellaNia.Importateur
     {
         public void UpdateTmpModele(ContexteMetier ctx, long noTmpModele, StructureModele stModele, GroupRef Fournisseur,string groupe)
         {
-            // Only properties configured as LibelleEtendu reach the normalisation below; every
-            // other type, and any unknown value, skips it through continue. The byte counter
-            // cannot overflow because the loop breaks at 61.
+            // Only properties configured as Booléen reach the normalisation below; an empty
+            // LibelleEtendu is filled from its formula, and every other type, and any unknown
+            // value, skips it through continue. The byte counter cannot overflow because the loop
+            // breaks at 61.
             for (byte i = 1; i <= stModele.ProprieteModele.Length; i++)
             {
                 // At most 60 model properties are looked up in the user parameters, whatever the
@@ -47,9 +48,8 @@ namespace mellaNia.Importateur
 
                     // String     Stocke un Libellé étendu
                     case TypePropriete.LibelleEtendu:
-                        // break (not continue) is what lets this case fall through to the flag
-                        // normalisation after the switch.
-                        break;
+                        stModele.ProprieteModele[i - 1] = calculFormule(stModele.ProprieteModele[i - 1], formule, stModele);
+                        continue;
 
                     // Date       Stocke une Date ddmmaaaa
                     case TypePropriete.Date:
@@ -73,7 +73,9 @@ namespace mellaNia.Importateur
 
                     // Booleen    Stocke True ou False
                     case TypePropriete.Booléen:
-                        continue;
+                        // break (not continue) is what lets this case fall through to the flag
+                        // normalisation after the switch.
+                        break;
 
                     // Multiple   Auncun contrôle de syntaxe, pour Poids et Volume
                     case TypePropriete.Multiple:
@@ -108,7 +110,8 @@ namespace mellaNia.Importateur
 
                     // String     Stocke un Libellé étendu
                     case TypePropriete.LibelleEtendu:
-                        break;
+                        stModele.ProprieteCritmod[i - 1] = calculFormule(stModele.ProprieteCritmod[i - 1], formule, stModele);
+                        continue;
 
                     // Date       Stocke une Date ddmmaaaa
                     case TypePropriete.Date:
@@ -132,7 +135,7 @@ namespace mellaNia.Importateur
 
                     // Booleen    Stocke True ou False
                     case TypePropriete.Booléen:
-                        continue;
+                        break;
 
                     // Multiple   Auncun contrôle de syntaxe, pour Poids et Volume
                     case TypePropriete.Multiple:
