@@ -115,6 +115,16 @@ INSERT INTO parametres VALUES ('ParamsIEltronBon', '1'), ('ParamsIEltronPort', '
             BaseDeTest.Executer("INSERT INTO parametres VALUES ('ParamsEtDefaut', '2')");
             using (Form fenetre = Panneau())
                 Assert.IsTrue(Fenetres.Attendre(() => Fenetres.Controle<ComboBox>(fenetre, "choix").Text == "2 - Planche A4"));
+
+            // Article sans modèle : pas de format par défaut, et pas d'erreur.
+            BaseDeTest.Executer("INSERT INTO article (no_article, no_critmod, no_libtaille, pv) VALUES (2, NULL, 1, 10)");
+            Form sansModele = null;
+            var messages = Fenetres.Messages(() => { sansModele = Exemple.Programme.Fenetre("etiquette", "2"); sansModele.Show(); }, m => m.Count > 0, 3000);
+            using (sansModele)
+            {
+                Assert.AreEqual(0, messages.Count, messages.Count > 0 ? messages[0][1] : "");
+                Assert.AreEqual("", Fenetres.Controle<ComboBox>(sansModele, "choix").Text);
+            }
         }
 
         private static TypeEditionEtq Travail(string nom)
@@ -170,8 +180,8 @@ INSERT INTO parametres VALUES ('ParamsIEltronBon', '1'), ('ParamsIEltronPort', '
         public void TestEtiquettesMouvement()
         {
             BaseDeTest.Executer(@"INSERT INTO parametres VALUES ('ParamsEtDefaut', '1');
-INSERT INTO entmvt (no_entmvt) VALUES (5), (6);
-INSERT INTO ligmvt VALUES (1, 5, 1, 2), (2, 5, 1, 1), (3, 6, 1, 4);");
+INSERT INTO entmvt (no_entmvt) VALUES (5), (6), (8);
+INSERT INTO ligmvt VALUES (1, 5, 1, 2), (2, 5, 1, 1), (3, 6, 1, 4), (4, 8, 1, 2);");
             ListEdition.FormEdition = new ListEdition();
             ListEdition edition = ListEdition.FormEdition;
             edition.Show();
@@ -184,6 +194,17 @@ INSERT INTO ligmvt VALUES (1, 5, 1, 2), (2, 5, 1, 1), (3, 6, 1, 4);");
             Assert.AreEqual(3, EtiquettesImprimees());
             Assert.AreEqual(1, BaseDeTest.Lire("SELECT print FROM entmvt WHERE no_entmvt = 5"));
             Assert.AreEqual(0, BaseDeTest.Lire("SELECT print FROM entmvt WHERE no_entmvt = 6"));
+
+            // Un entête qui n'est que dans la liste temporaire : ses étiquettes sortent, son compteur monte.
+            var entete = new TypeEditionEtq
+            {
+                typeBon = MetierMvt.TypeRealMvt.entetes, _tmpNoBons = new[] { "8" }, port = TOptionPort.Parse(PortImprimante),
+                Name = ListEdition.ComposeNom("Etiquettes de l'entête 8"), Etat = "En attente ..."
+            };
+            edition.AddTypeEditionEtq(entete);
+            Assert.IsTrue(Fenetres.Attendre(() => entete.Etat == "Impression terminée !"), entete.Etat);
+            Assert.AreEqual(5, EtiquettesImprimees());
+            Assert.AreEqual(1, BaseDeTest.Lire("SELECT print FROM entmvt WHERE no_entmvt = 8"));
         }
     }
 }

@@ -419,7 +419,7 @@ namespace CronDesigner.LocalControls
                     case MetierMvt.TypeRealMvt.ope:
                         if (mvtEtatToUpdate != null && mvtEtatToUpdate.Count > 0)
                         {
-                            foreach (var noBon in tee._NoBons)
+                            foreach (var noBon in mvtEtatToUpdate)
                             {
                                 instructions.Add(new InsUpdateMagic("entmvt", new Field[] { new UField("print", 1, "+") }, noBon));
                             }
@@ -428,7 +428,7 @@ namespace CronDesigner.LocalControls
                     case MetierMvt.TypeRealMvt.commandecli:
                         if (mvtEtatToUpdate != null && mvtEtatToUpdate.Count > 0)
                         {
-                            foreach (var noBon in tee._NoBons)
+                            foreach (var noBon in mvtEtatToUpdate)
                             {
                                 instructions.Add(new InsUpdateMagic("entcde", new Field[] { new UField("print", 1, "+") }, noBon));
                             }
@@ -437,7 +437,7 @@ namespace CronDesigner.LocalControls
                     default:
                         if (mvtEtatToUpdate != null && mvtEtatToUpdate.Count > 0)
                         {
-                            foreach (var noBon in tee._NoBons)
+                            foreach (var noBon in mvtEtatToUpdate)
                             {
                                 instructions.Add(new InsUpdateMagic("mvtmagasin", new Field[] { new UField("print", 1, "+") }, noBon));
                             }

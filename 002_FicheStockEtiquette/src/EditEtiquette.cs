@@ -66,13 +66,13 @@ namespace FicheStock.Etiquette
                                 + "WHERE a.no_article = '{0}'", (_No_Article ?? "").Replace("'", "''")))
                                 .OnData((reader, result) =>
                                 {
-                                    // With several rows, the last one read wins. With no row,
-                                    // no_etiquette_default keeps its previous value, possibly from
-                                    // an earlier article.
+                                    // With several rows, the last one read wins; a model without
+                                    // format gives null. With no row, no_etiquette_default keeps its
+                                    // previous value, possibly from an earlier article.
                                     while (result.DataReader.Read())
                                     {
                                         reader.CancelCheck();
-                                        no_etiquette_default = result.DataReader.GetString(0);
+                                        no_etiquette_default = result.DataReader.IsDBNull(0) ? null : result.DataReader.GetString(0);
                                     }
                                 })
                                 .Execute(Src);
@@ -170,6 +170,7 @@ namespace FicheStock.Etiquette
                         }
                     };
                     selectionImprimantes.ShowDialog((ThemeForm)(object)base.FindForm());
+                    selectionImprimantes.Dispose();
                     // Returning here keeps the default Eltron port from also getting a job after
                     // the dialog.
                     return;
