@@ -77,6 +77,7 @@ namespace TechUtils.Utilitaires
                     RepClient.RepStream connector = new RepClient.RepStream();
 
                     X509Certificate2 RecCert = null;
+                    Exception ErreurConnexion = null;
 
                     try
                     {
@@ -102,8 +103,9 @@ namespace TechUtils.Utilitaires
                                 break;
 
                             }
-                            catch 
+                            catch (Exception ExConnexion)
                             {
+                                ErreurConnexion = ExConnexion;
                             }
                         }
                     }
@@ -114,6 +116,9 @@ namespace TechUtils.Utilitaires
                         connector.Close();
                     }
 
+                    // Aucun service superviseur n'a répondu : la dernière erreur est rendue.
+                    if (RecCert == null)
+                        throw ErreurConnexion;
 
                     Log("Empreinte: " + RecCert.Thumbprint, LogType.Infos);
 
@@ -124,6 +129,7 @@ namespace TechUtils.Utilitaires
                 catch (Exception Ex)
                 {
                     Log("Erreur : " + Ex.Message, LogType.Infos);
+                    throw;
                 }
 
             }

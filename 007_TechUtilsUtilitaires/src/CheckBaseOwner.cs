@@ -97,7 +97,7 @@ namespace TechUtils.Utilitaires
   "FROM pg_proc AS f LEFT JOIN pg_namespace ncf ON (ncf.oid = f.pronamespace) " +
   "WHERE ncf.nspname::information_schema.sql_identifier = 'public' AND current_database()::information_schema.sql_identifier = '{0}'", EscapeLiteral(Configuration.SQLServerURL.Path));
 
-            if (connection == null || connection.PostgreSqlVersion.Major < 10)
+            if (connection == null || connection.PostgreSqlVersion.Major < 11)
             {
                 SQL = string.Format(@"SELECT f.oid::regprocedure::varchar, pg_get_userbyid(f.proowner) AS owner, f.proisagg AS aggregat " +
   "FROM pg_proc AS f LEFT JOIN pg_namespace ncf ON (ncf.oid = f.pronamespace) " +
@@ -230,6 +230,7 @@ namespace TechUtils.Utilitaires
             {
                 Log(string.Format("Erreur lors de l'attribution sur {0} : ", Relation) + Ex.Message, LogType.Infos);
             }
+            cmd.Dispose();
         }
 
         public override void Run(TemplateObjet.ProgressTraitment Traitment)

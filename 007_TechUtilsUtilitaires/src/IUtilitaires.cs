@@ -60,6 +60,10 @@ namespace TechUtils.Utilitaires
             {
                 return false;
             }
+            finally
+            {
+                RepSt.Close();
+            }
         }
 
         public void AssureRepIsNotOnline(TemplateObjet.ProgressTraitment TestTraitment)

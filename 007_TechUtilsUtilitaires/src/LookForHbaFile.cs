@@ -42,7 +42,14 @@ namespace TechUtils.Utilitaires
                 foreach(string Subdir in Subdirs)
                 {
                     CancelCheck();
-                    string res = LookForFile(Subdir, Filename);
+                    string res = "";
+                    try
+                    {
+                        res = LookForFile(Subdir, Filename);
+                    }
+                    catch (UnauthorizedAccessException)//dossier protégé : on passe au suivant
+                    {
+                    }
                     if (res != "") return res;
                 }
             }

@@ -36,6 +36,7 @@ namespace TechUtils.Utilitaires
                         {
                             Log(string.Format("Erreur lors du réindex sur {0} : ", t.Table) + Ex.Message, LogType.Infos);
                         }
+                        cmd.Dispose();
 
 						CancelCheck();
 
@@ -49,6 +50,7 @@ namespace TechUtils.Utilitaires
                         {
                             Log(string.Format("Erreur lors du VACUUM sur {0} : ", t.Table) + Ex.Message, LogType.Infos);
                         }
+                        cmd.Dispose();
                     }
                 }
             }
