@@ -42,8 +42,12 @@ export POLARIS_LOGS="$travail/logs"
 python3 stubs/avomark.py --port 8541 --data stubs/avomark.json & pids="$!"
 export AVOMARK_HOST=http://127.0.0.1:8541
 python3 stubs/splio.py --port 8542 --data stubs/splio.json & pids="$pids $!"
-python3 stubs/repdaemon.py --port 8540 --port-rep 8550 --cle polaris/secret --jeton jeton-de-test & pids="$pids $!"
-export POLARIS_SERVEUR=http://127.0.0.1:8540
+# API du service aussi en https (8544), avec un certificat fait pour l'occasion ; son empreinte SHA-1 pour l'épingler.
+openssl req -x509 -newkey rsa:2048 -nodes -keyout "$travail/tls.key" -out "$travail/tls.crt" -days 2 -subj /CN=127.0.0.1 2> /dev/null
+export REPDAEMON_EMPREINTE=$(openssl x509 -in "$travail/tls.crt" -noout -fingerprint -sha1 | sed 's/.*=//; s/://g')
+python3 stubs/repdaemon.py --port 8540 --port-rep 8550 --cle polaris/secret --jeton jeton-de-test \
+  --port-tls 8544 --tls "$travail/tls.crt" "$travail/tls.key" & pids="$pids $!"
+export POLARIS_SERVEUR=http://127.0.0.1:8540 POLARIS_SERVEUR_TLS=https://127.0.0.1:8544
 export SPLIO_URL=http://127.0.0.1:8542 SPLIO_APIKEY=cle-de-test
 # Serveur POP3 : Dovecot, un compte testeur / secret-pop3.
 pop="$travail/dovecot"
@@ -58,7 +62,7 @@ export IMPRIMANTE_FICHIER="$travail/imprimante.epl"
 mkdir -p "$travail/versions"
 python3 stubs/telechargement.py --port 8543 --dossier "$travail/versions" & pids="$pids $!"
 export TELECHARGEMENT_DOSSIER="$travail/versions"
-for p in 8540 8541 8542 11110 9100 8543 8550; do
+for p in 8540 8541 8542 11110 9100 8543 8544 8550; do
   for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$p) 2>/dev/null && break; sleep 0.1; done
 done
 

@@ -10,10 +10,12 @@ Routes /service/<nom>/stop et /start : tiennent lieu du gestionnaire de services
 
 Port de réplication (--port-rep) : trames « longueur sur 4 octets + JSON » ; « hello » est accepté,
 « serverinfos » répond le certificat de test du service (repdaemon-cert.b64, DER en base 64).
+Avec --port-tls, la même API est aussi servie en https, avec le certificat et la clé PEM de --tls.
 
     python3 stubs/repdaemon.py --port 8540 [--port-rep 8550] [--cle uid/secret] [--jeton JETON]
+        [--port-tls 8544 --tls CERTIFICAT CLE]
 """
-import argparse, json, os, socketserver, struct, threading, time
+import argparse, json, os, socketserver, ssl, struct, threading, time
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlparse, parse_qs
 
@@ -184,12 +186,20 @@ def main():
     p.add_argument("--port-rep", type=int, default=0, help="port de réplication (0 : fermé)")
     p.add_argument("--cle", action="append", default=[], help="clé d'API acceptée, uid/secret")
     p.add_argument("--jeton", action="append", default=[], help="jeton de session accepté")
+    p.add_argument("--port-tls", type=int, default=0, help="port de l'API en https (0 : fermé)")
+    p.add_argument("--tls", nargs=2, metavar=("CERTIFICAT", "CLE"), help="certificat et clé PEM du https")
     a = p.parse_args()
     Gestionnaire.cles, Gestionnaire.jetons = set(a.cle), set(a.jeton)
     if a.port_rep:
         socketserver.ThreadingTCPServer.allow_reuse_address = True
         rep = socketserver.ThreadingTCPServer(("127.0.0.1", a.port_rep), Replication)
         threading.Thread(target=rep.serve_forever, daemon=True).start()
+    if a.port_tls:
+        https = ThreadingHTTPServer(("127.0.0.1", a.port_tls), Gestionnaire)
+        contexte = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+        contexte.load_cert_chain(*a.tls)
+        https.socket = contexte.wrap_socket(https.socket, server_side=True)
+        threading.Thread(target=https.serve_forever, daemon=True).start()
     ThreadingHTTPServer(("127.0.0.1", a.port), Gestionnaire).serve_forever()
 
 

@@ -132,5 +132,21 @@ namespace Tests
             var inconnue = Assert.ThrowsException<ApiException>(() => client.ServiceGetIdentity());
             StringAssert.Contains(inconnue.Message, "Le serveur a renvoyé une erreur 404 : Route inconnue");
         }
+
+        [TestMethod]
+        public void TestClientCoreEnHttps()
+        {
+            // L'épingle sur le certificat de l'API en https du stand-in tient avec un jeton, puis avec une clé.
+            var client = new ClientCore(Environment.GetEnvironmentVariable("POLARIS_SERVEUR_TLS") + "/api/Core");
+            client.SetPinnedCertificate(Environment.GetEnvironmentVariable("REPDAEMON_EMPREINTE").ToLower());
+            client.SetSessionToken("jeton-de-test");
+            client.PrintQueueGetAll();
+            client.SetCredentials("polaris", "secret");
+            client.PrintQueueGetAll();
+
+            // Épinglé sur un autre certificat : rien n'est envoyé, pas même sur la route de la preuve.
+            client.SetPinnedCertificate("00");
+            Assert.ThrowsException<WebException>(() => client.AppGetSharedKeyProof("polaris"));
+        }
     }
 }

@@ -153,12 +153,12 @@ namespace solsaVex.ClientApi.Core
 
 		/// <summary>
 		/// A session token replaces every other credential. It clears any pending shared-key proof
-		/// and drops any pinned thumbprint held by the previous AuthInfo.
+		/// and keeps the pinned thumbprint held by the previous AuthInfo.
 		/// </summary>
 		public void SetSessionToken(string token)
 		{
 			_AuthRequestInfo = null;
-			_AuthInfo = new AuthInfo("X-API-Token", token);
+			_AuthInfo = new AuthInfo("X-API-Token", token, _AuthInfo?.AuthorizedCertThumbprint);
 		}
 
 		public void SetCredentials(string uid, string secret, string sharedKey = null)
@@ -169,11 +169,13 @@ namespace solsaVex.ClientApi.Core
 			if (_BaseUrl != null && _BaseUrl.Scheme == "http")
 				sharedKey = null;
 
-			// With a shared key, only the request info is stored. Any existing _AuthInfo, such as
-			// a session token or a pin placeholder, stays in use for the proof request until
-			// Authenticate replaces it.
+			// With a shared key, the request info is stored and an earlier credential gives way to
+			// the pin placeholder: the proof request accepts any certificate, so no key or token
+			// may go with it. Authenticate then replaces the placeholder.
 			if (sharedKey != null)
 			{
+				if (_AuthInfo != null)
+					_AuthInfo = new AuthInfo("X-Comments", "binding", _AuthInfo.AuthorizedCertThumbprint);
 				_AuthRequestInfo = new AuthRequestInfo()
 				{
 					Guid = uid,
@@ -185,19 +187,18 @@ namespace solsaVex.ClientApi.Core
 			{
 				_AuthRequestInfo = null;
 				// The key-header value is "uid/secret", for example uid "T42" with secret "s3"
-				// sends "T42/s3". This replaces any pinned thumbprint held by the old AuthInfo,
-				// because the new AuthInfo is created without one.
-				_AuthInfo = new AuthInfo(_HttpHeaderApiKey, uid + "/" + secret);
+				// sends "T42/s3". The pinned thumbprint held by the old AuthInfo is kept.
+				_AuthInfo = new AuthInfo(_HttpHeaderApiKey, uid + "/" + secret, _AuthInfo?.AuthorizedCertThumbprint);
 			}
 		}
 
 		/// <summary>
 		/// This validator replaces the default chain check for every request that installs it. It
 		/// approves a certificate only when the request targets the same host and port as the base
-		/// URL, and only in one of two cases: on the proof route, or when the certificate
-		/// thumbprint equals the authorized one. Everything else is refused, including a
-		/// certificate that chains to a well-known authority, so each client needs either a pin or
-		/// a completed shared-key proof.
+		/// URL, and only in one of two cases: on the proof route while a shared-key proof is
+		/// pending, or when the certificate thumbprint equals the authorized one. Everything else
+		/// is refused, including a certificate that chains to a well-known authority, so each
+		/// client needs either a pin or a completed shared-key proof.
 		/// </summary>
 		private bool CustomCertificateValidation(object sender,
 			System.Security.Cryptography.X509Certificates.X509Certificate certificate,
@@ -210,12 +211,12 @@ namespace solsaVex.ClientApi.Core
 			if (request != null && request.RequestUri.Host == _BaseUrl.Host && request.RequestUri.Port == _BaseUrl.Port)
 			{
 				// AuthProof est toujours en https mais les certificats ne sont pas connus à l'avance
-				if (request.RequestUri.AbsolutePath == "/api/Core/App/SharedKeyProof")
+				if (request.RequestUri.AbsolutePath == "/api/Core/App/SharedKeyProof" && _AuthRequestInfo != null)
 				{
-					// Any certificate is accepted on the proof route because the server identity
-					// is not yet known at that point. The thumbprint is recorded here so that
-					// Authenticate can check it against the HMAC proof. Uppercase is needed
-					// because the proof is computed over the uppercase form.
+					// While a proof is pending, any certificate is accepted on the proof route
+					// because the server identity is not yet known at that point. The thumbprint
+					// is recorded here so that Authenticate can check it against the HMAC proof.
+					// Uppercase is needed because the proof is computed over the uppercase form.
 					if (_AuthRequestInfo != null)
 						_AuthRequestInfo.CertificateThumbprint = certificate.GetCertHashString().ToUpper();
 					// Returning true here does not yet vouch for the server. Trust comes only from
@@ -285,8 +286,8 @@ namespace solsaVex.ClientApi.Core
 				request.AllowAutoRedirect = false;
 				request.ServerCertificateValidationCallback = CustomCertificateValidation;
 				var auth = _AuthInfo;
-				// During the shared-key handshake this header comes from whatever AuthInfo already
-				// exists, usually the "binding" placeholder from SetPinnedCertificate. The key
+				// During the shared-key handshake this header can only be the "binding" placeholder,
+				// since SetCredentials leaves no other credential for the proof request. The key
 				// header itself is only built after the proof succeeds.
 				if (auth != null)
 					request.Headers.Add(auth.Header, auth.Value);
@@ -4453,9 +4454,8 @@ namespace solsaVex.ClientApi.Core
         /// </param>
         public RepDaemon.WebService2.WebApp ServiceGetWebAppStatus(string webAppName, CancellationToken ct = default(CancellationToken), RestJsonApiArgs apiArgs = null)
         {
-            // EscapeUriString leaves "/" and "?" unescaped, so such characters in the name alter
-            // the path or start a query.
-            var url = GetCompleteURL($"Service/WebAppsStatus/{Uri.EscapeUriString(webAppName)}");
+            // The name is escaped as a single path segment, "/" and "?" included.
+            var url = GetCompleteURL($"Service/WebAppsStatus/{Uri.EscapeDataString(webAppName)}");
             if (_AuthRequestInfo != null) Authenticate(ct);
             var request = WebRequest.CreateHttp(url);
             request.Method = "GET";
