@@ -379,7 +379,7 @@ namespace CronDesigner.LocalControls
             }
             // The job object is stored in the cell just past the last column and is matched by
             // reference. element may be null.
-            var element = ((System.Collections.IEnumerable)this.listeAvecBouton1.Items).Cast<BListViewItem>().FirstOrDefault(x => x.data[this.listeAvecBouton1.Columns.Count].donnee == (object)tee);
+            var element = this.listeAvecBouton1.Items.Cast<BListViewItem>().FirstOrDefault(x => x.data[this.listeAvecBouton1.Columns.Count].donnee == tee);
             listeAvecBouton1.OnAppelLigneParLigne(listeAvecBouton1.Liste, tee, element);
 
 
