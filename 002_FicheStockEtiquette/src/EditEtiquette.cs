@@ -27,7 +27,7 @@ namespace FicheStock.Etiquette
     /// </summary>
     internal class EditEtiquette : VUserControl
     {
-        private Form _ParentFrom;
+        private Form _ParentForm;
         private System.ComponentModel.Container components = null;
         string no_etiquette_default = null;
         private VegaControl.VLabel vLabel1;
@@ -51,7 +51,7 @@ namespace FicheStock.Etiquette
         }
         public void Init(Form Form)
         {
-            this._ParentFrom = Form;
+            this._ParentForm = Form;
         }
         public void ChangeToModele(string NoArticle)
         {
@@ -76,12 +76,12 @@ namespace FicheStock.Etiquette
                                     }
                                 })
                                 .Execute(Src);
-                        }).OnEnd((Traitment d, Exception e, ref bool c) =>
+                        }).OnEnd((Traitment Source, Exception Error, ref bool ExceptionHandled) =>
                         {                           
                             // A user default (ParamsEtDefaut) is applied only when the query ran
                             // without error and the article's model gave a non-null format.
                             // Otherwise the field keeps its current value.
-                            if (e == null && no_etiquette_default != null)
+                            if (Error == null && no_etiquette_default != null)
                             {
                                 string def_Etq = CurrentUser.Params.GetInt64("ParamsEtDefaut").ToString();
                                 // An unset Int64 parameter gives "0", so zero counts as no user
@@ -94,7 +94,7 @@ namespace FicheStock.Etiquette
 
                                 this.avRechFileEtq.Choix = no_etiquette_default;
                             }
-                        }).BeginExecute(_ParentFrom);
+                        }).BeginExecute(_ParentForm);
         }
         /// <summary>
         /// Queues a direct print job for the current article on the given port. The job's option
@@ -169,7 +169,7 @@ namespace FicheStock.Etiquette
                             }
                         }
                     };
-                    selectionImprimantes.ShowDialog((ThemeForm)(object)base.FindForm());
+                    selectionImprimantes.ShowDialog((ThemeForm)base.FindForm());
                     selectionImprimantes.Dispose();
                     // Returning here keeps the default Eltron port from also getting a job after
                     // the dialog.
@@ -179,7 +179,7 @@ namespace FicheStock.Etiquette
                 // is queued.
                 if (tOptionPort.TypeDePort == 0)
                 {
-                    MessageBox.Show(this._ParentFrom, LoadPack.Translate("Aucun port d'imprimante Eltron n'a été paramétré"), LoadPack.Translate("Erreur de paramétrage"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(this._ParentForm, LoadPack.Translate("Aucun port d'imprimante Eltron n'a été paramétré"), LoadPack.Translate("Erreur de paramétrage"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
                 if (tOptionPort.TypeDePort != 0)
                 {
@@ -226,11 +226,11 @@ namespace FicheStock.Etiquette
                 {
                     if (Error == null)
                     {
-                        ((VForm)(object)this._ParentFrom).CloseIntegratedToolbox(null);
+                        ((VForm)this._ParentForm).CloseIntegratedToolbox(null);
                         
-                        Impressions.VReporter.BuildAndPreview(_ParentFrom as VForm, pe, LoadPack.CurrentCulture);
+                        Impressions.VReporter.BuildAndPreview(_ParentForm as VForm, pe, LoadPack.CurrentCulture);
                     }
-                }).BeginExecute(_ParentFrom);
+                }).BeginExecute(_ParentForm);
             }
         }
 
