@@ -77,7 +77,7 @@ namespace mellaNia.Importateur
                         // normalisation after the switch.
                         break;
 
-                    // Multiple   Auncun contrôle de syntaxe, pour Poids et Volume
+                    // Multiple   Aucun contrôle de syntaxe, pour Poids et Volume
                     case TypePropriete.Multiple:
                         continue;
 
@@ -137,7 +137,7 @@ namespace mellaNia.Importateur
                     case TypePropriete.Booléen:
                         break;
 
-                    // Multiple   Auncun contrôle de syntaxe, pour Poids et Volume
+                    // Multiple   Aucun contrôle de syntaxe, pour Poids et Volume
                     case TypePropriete.Multiple:
                         continue;
 
@@ -161,17 +161,15 @@ namespace mellaNia.Importateur
             long? noMarq = stModele.Marque.No;
             // Reference numbers of 0 or null are written as SQL null, never 0. groupinsert is
             // truncated to 100 characters, e.g. a 130-character group keeps its first 100.
-            List<Field> fields = new List<Field>
+            List<Field> lstFields = new List<Field>
             {
                 new Field("dateModification", StringSQL.FormatSQLDateTime(DateTime.Now)),
                 new Field("groupinsert", groupe.Substring(0,Math.Min(100, groupe.Length))),
-                new Field("no_fournisseur", noFournisseur == null || noFournisseur == 0 ? null : (long?)noFournisseur.Value),
-                new Field("no_classification", noClassif == null || noClassif == 0 ? null : (long?)noClassif.Value),
-                new Field("no_collection", noColl == null || noColl == 0 ? null : (long?)noColl.Value),
-                new Field("no_marque", noMarq == null || noMarq == 0 ? null : (long?)noMarq.Value)
+                new Field("no_fournisseur", noFournisseur == null || noFournisseur == 0 ? null : noFournisseur),
+                new Field("no_classification", noClassif == null || noClassif == 0 ? null : noClassif),
+                new Field("no_collection", noColl == null || noColl == 0 ? null : noColl),
+                new Field("no_marque", noMarq == null || noMarq == 0 ? null : noMarq)
             };
-
-            List<Field> lstFields = fields;
 
             // stModele has already been dereferenced above, so this test is always true when
             // reached.
@@ -252,10 +250,10 @@ namespace mellaNia.Importateur
                 new Field("dateinsert", StringSQL.FormatSQLDateTime(DateTime.Now)),
                 new Field("dateModification", StringSQL.FormatSQLDateTime(DateTime.Now)),
                 new Field("groupinsert", groupe.Substring(0,Math.Min(100, groupe.Length))),
-                new Field("no_fournisseur", noFournisseur == null || noFournisseur == 0 ? null : (long?)noFournisseur),
-                new Field("no_classification", noClassif == null || noClassif == 0 ? null : (long?)noClassif),
-                new Field("no_collection", noColl == null || noColl == 0 ? null : (long?)noColl),
-                new Field("no_marque", noMarq == null || noMarq == 0 ? null : (long?)noMarq),
+                new Field("no_fournisseur", noFournisseur == null || noFournisseur == 0 ? null : noFournisseur),
+                new Field("no_classification", noClassif == null || noClassif == 0 ? null : noClassif),
+                new Field("no_collection", noColl == null || noColl == 0 ? null : noColl),
+                new Field("no_marque", noMarq == null || noMarq == 0 ? null : noMarq),
                 new MagicField("no_tmpmodele")
             };
 
@@ -368,11 +366,11 @@ namespace mellaNia.Importateur
                 {
                     // Placeholders have the form <Champ[:transform[:cases]]>, e.g. "<Marque:upper>
                     // <Code_Modele>". Text outside < > stays as it is.
-                    string[] test = formule.Split('<');
+                    string[] morceaux = formule.Split('<');
 
                     List<string> formules = new List<string>();
 
-                    foreach (string f in test)
+                    foreach (string f in morceaux)
                     {
                         if (f.IndexOf('>') >= 0)
                         {
@@ -386,23 +384,23 @@ namespace mellaNia.Importateur
                         string[] fParams = f.Split(new char[] { ':' }, 3);
                         object rep = null;
                         string trans = fParams.Length > 1 ? fParams[1] : string.Empty;
-                        string A = fParams[0];
+                        string champ = fParams[0];
 
-                        if (A.StartsWith("ProprieteCritmod"))
+                        if (champ.StartsWith("ProprieteCritmod"))
                         {
                             // int.Parse throws if what follows the prefix is not a number, e.g.
                             // "ProprieteCritmodX". Indices are 1-based, and out-of-range ones
                             // leave rep null.
-                            int iPropVal = int.Parse(A.Replace("ProprieteCritmod", ""));
+                            int iPropVal = int.Parse(champ.Replace("ProprieteCritmod", ""));
 
                             if (iPropVal > 0 && stModele.ProprieteCritmod.Length > (iPropVal - 1))
                             {
                                 rep = stModele.ProprieteCritmod[iPropVal - 1] ?? string.Empty;
                             }
                         }
-                        else if (A.StartsWith("ProprieteModele"))
+                        else if (champ.StartsWith("ProprieteModele"))
                         {
-                            int iPropVal = int.Parse(A.Replace("ProprieteModele", ""));
+                            int iPropVal = int.Parse(champ.Replace("ProprieteModele", ""));
 
                             if (iPropVal > 0 && stModele.ProprieteModele.Length > (iPropVal - 1))
                             {
@@ -413,7 +411,7 @@ namespace mellaNia.Importateur
                         {
                             // An unknown field name leaves rep null, so its placeholder stays in
                             // the result unchanged.
-                            switch (A)
+                            switch (champ)
                             {
                             case "Code_Modele":
                                 rep = stModele.Code_Modele ?? string.Empty;
