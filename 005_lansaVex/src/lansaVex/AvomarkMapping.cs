@@ -125,9 +125,9 @@ namespace lansaVex
         {
             // An empty or blank label maps to null rather than an empty civility string.
             if (sexe == 1)
-                return string.IsNullOrWhiteSpace(homme) ? (string)null : homme.Trim();
+                return string.IsNullOrWhiteSpace(homme) ? null : homme.Trim();
             if (sexe == 2)
-                return string.IsNullOrWhiteSpace(femme) ? (string)null : femme.Trim();
+                return string.IsNullOrWhiteSpace(femme) ? null : femme.Trim();
             return null;
         }
 
@@ -247,7 +247,7 @@ namespace lansaVex
             // other sources.
             string uuid = TemplateObjet.API.FormatString.PremiereChaineNonVide(new[] { voucher.Uuid, voucher.Number });
             if (uuid == null) return null;
-            return "avomark-" + uuid.Trim();
+            return TacheAvomark.PrefixBon + uuid.Trim();
         }
 
         internal static string LibelleBon(Voucher voucher)
@@ -361,14 +361,14 @@ namespace lansaVex
 
             // A missing address is compared as an all-empty address, so address fields go out only
             // if they are set in the new customer.
-            var a1 = ancien.Address ?? new Address();
-            var n1 = nouveau.Address ?? new Address();
-            AjoutSiDifferent(ops, AvomarkMapping.PathAddress1,  a1.Address1,  n1.Address1);
-            AjoutSiDifferent(ops, AvomarkMapping.PathAddress2,  a1.Address2,  n1.Address2);
-            AjoutSiDifferent(ops, AvomarkMapping.PathAddress3,  a1.Address3,  n1.Address3);
-            AjoutSiDifferent(ops, AvomarkMapping.PathZipCode,   a1.ZipCode,   n1.ZipCode);
-            AjoutSiDifferent(ops, AvomarkMapping.PathCity,      a1.City,      n1.City);
-            AjoutSiDifferent(ops, AvomarkMapping.PathCountry,   a1.CountryIso, n1.CountryIso);
+            var adresseAncien = ancien.Address ?? new Address();
+            var adresseNouveau = nouveau.Address ?? new Address();
+            AjoutSiDifferent(ops, AvomarkMapping.PathAddress1,  adresseAncien.Address1,  adresseNouveau.Address1);
+            AjoutSiDifferent(ops, AvomarkMapping.PathAddress2,  adresseAncien.Address2,  adresseNouveau.Address2);
+            AjoutSiDifferent(ops, AvomarkMapping.PathAddress3,  adresseAncien.Address3,  adresseNouveau.Address3);
+            AjoutSiDifferent(ops, AvomarkMapping.PathZipCode,   adresseAncien.ZipCode,   adresseNouveau.ZipCode);
+            AjoutSiDifferent(ops, AvomarkMapping.PathCity,      adresseAncien.City,      adresseNouveau.City);
+            AjoutSiDifferent(ops, AvomarkMapping.PathCountry,   adresseAncien.CountryIso, adresseNouveau.CountryIso);
 
             // isActive may always go to false; for the opt-ins this depends on miroirOptin.
             AjoutBoolSiDifferent(ops, AvomarkMapping.PathIsActive, ancien.IsActive, nouveau.IsActive, true);

@@ -26,7 +26,7 @@ namespace lansaVex
         {
             // This job runs only on a TLR context. Elsewhere it stops with an error message and
             // touches nothing.
-            if (!(ctx as ContexteMetier).IsTLR)
+            if (!ctx.IsTLR)
             {
                 OutArgs.IsError = true;
                 OutArgs.Message = "Tâche autorisée seulement sur TLR";
@@ -53,7 +53,7 @@ namespace lansaVex
 
             try
             {
-                using (ContexteMetier dctx = (ctx as ContexteMetier).GetNewConnexion())
+                using (ContexteMetier dctx = ctx.GetNewConnexion())
                 {
                     StringBuilder strb;
                     List<long> vres;
@@ -81,7 +81,7 @@ GROUP BY mail HAVING count(*) > 1", RepCommon.StringSQL.GenerationIN(_Configurat
                                 // Members are re-read ordered by t_lastmodif, then date_create, so
                                 // the oldest come first. Each is then merged with the next. For
                                 // members a, b, c this gives the fusions (a, b) and then (b, c).
-                                vres = (ctx as ContexteMetier).SqlList<long>(string.Format(@"SELECT no_membre FROM membre as m LEFT JOIN familleclient as fc USING(no_familleclient) WHERE no_membre in({0}) order by m.t_lastmodif, date_create", string.Join(",", (long[])data.DataReader.GetValue(2))));
+                                vres = ctx.SqlList<long>(string.Format(@"SELECT no_membre FROM membre as m LEFT JOIN familleclient as fc USING(no_familleclient) WHERE no_membre in({0}) order by m.t_lastmodif, date_create", string.Join(",", (long[])data.DataReader.GetValue(2))));
 
                                 // A group of n members gives n-1 fusions. A group that comes back
                                 // from the re-read with a single id gives none.
@@ -93,7 +93,7 @@ GROUP BY mail HAVING count(*) > 1", RepCommon.StringSQL.GenerationIN(_Configurat
                                     // as an error. The loop still goes on to the remaining pairs.
                                     try
                                     {
-                                        ralrifen_Clients.MetierClient.FusionUnClient(ctx as ContexteMetier, vres[i], vres[i + 1]);
+                                        ralrifen_Clients.MetierClient.FusionUnClient(ctx, vres[i], vres[i + 1]);
 
                                     }
                                     catch (Exception e)
@@ -144,7 +144,7 @@ GROUP BY tel, nom, prenom  HAVING count(*) > 1", RepCommon.StringSQL.GenerationI
                                     strb.AppendLine("<b>Liste des téléphones en double d'un même client (nom, prénom) :</b>");
                                 }
 
-                                vres = (ctx as ContexteMetier).SqlList<long>(string.Format(@"SELECT no_membre FROM membre as m LEFT JOIN familleclient as fc USING(no_familleclient) WHERE no_membre in({0}) order by m.t_lastmodif, date_create", string.Join(",", (long[])data.DataReader.GetValue(2))));
+                                vres = ctx.SqlList<long>(string.Format(@"SELECT no_membre FROM membre as m LEFT JOIN familleclient as fc USING(no_familleclient) WHERE no_membre in({0}) order by m.t_lastmodif, date_create", string.Join(",", (long[])data.DataReader.GetValue(2))));
 
                                 for (int i = 0; i < vres.Count - 1; i++)
                                 {
@@ -152,7 +152,7 @@ GROUP BY tel, nom, prenom  HAVING count(*) > 1", RepCommon.StringSQL.GenerationI
 
                                     try
                                     {
-                                        ralrifen_Clients.MetierClient.FusionUnClient(ctx as ContexteMetier, vres[i], vres[i + 1]);
+                                        ralrifen_Clients.MetierClient.FusionUnClient(ctx, vres[i], vres[i + 1]);
 
                                     }
                                     catch (Exception e)
@@ -201,7 +201,7 @@ GROUP BY tel  HAVING count(*) > 1", RepCommon.StringSQL.GenerationIN((_Configura
 
                                 // The re-read by IN also collapses a member listed twice. The
                                 // member then counts once when choosing who keeps the number.
-                                vres = (ctx as ContexteMetier).SqlList<long>(string.Format(@"SELECT no_membre FROM membre as m LEFT JOIN familleclient as fc USING(no_familleclient)  WHERE no_membre in({0}) order by m.t_lastmodif, date_create", string.Join(",", (long[])data.DataReader.GetValue(2))));
+                                vres = ctx.SqlList<long>(string.Format(@"SELECT no_membre FROM membre as m LEFT JOIN familleclient as fc USING(no_familleclient)  WHERE no_membre in({0}) order by m.t_lastmodif, date_create", string.Join(",", (long[])data.DataReader.GetValue(2))));
 
 
                                 // Every member but the last one, the most recently modified, is
@@ -221,13 +221,13 @@ GROUP BY tel  HAVING count(*) > 1", RepCommon.StringSQL.GenerationIN((_Configura
                                     // also requires the column to still hold the number.
                                     var ins = new InsUpdateConditionMagic("membre", new Field[] { new Field("tel1", "?!" + data.DataReader.GetString(0)) }, "tel1 = \'" + telSql + "\' and membre.no_membre = {0}", new Field[] { new Field("no_membre", vres[i]) });
                                     ins.Erreur = false;
-                                    (ctx as ContexteMetier).SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.UrgentConnecte, RepCommon.Constantes.JobTypes.Transactionel);
+                                    ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.UrgentConnecte, RepCommon.Constantes.JobTypes.Transactionel);
 
                                     // The number may sit in tel1 or tel2, so an update is sent for
                                     // both. Only the column that still matches is changed.
                                     ins = new InsUpdateConditionMagic("membre", new Field[] { new Field("tel2", "?!" + data.DataReader.GetString(0)) }, "tel2 = \'" + telSql + "\' and membre.no_membre = {0}", new Field[] { new Field("no_membre", vres[i]) });
                                     ins.Erreur = false;
-                                    (ctx as ContexteMetier).SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.UrgentConnecte, RepCommon.Constantes.JobTypes.Transactionel);
+                                    ctx.SendToReplicateur(ins, RepCommon.Constantes.RepPriorities.UrgentConnecte, RepCommon.Constantes.JobTypes.Transactionel);
 
                                 }
                             });
@@ -289,7 +289,7 @@ GROUP BY tel  HAVING count(*) > 1", RepCommon.StringSQL.GenerationIN((_Configura
                 // all ten come from it (count > 9). The family is kept only when that store differs
                 // from its current one.
                 Instructions ins = new Instructions();
-                (ctx as ContexteMetier).SQLReader(string.Format(@"select distinct fc.no_familleclient, (SELECT no_magasin 
+                ctx.SQLReader(string.Format(@"select distinct fc.no_familleclient, (SELECT no_magasin 
 FROM (
 SELECT e.no_magasin FROM carte as c 
 LEFT JOIN membre as mm USING(no_membre)
@@ -322,9 +322,9 @@ GROUP BY no_magasin
                 });
 
 
-                (ctx as ContexteMetier).Logs.Info("Nombre de familles clients à mettre à jour : {0} ", ins.Count);
+                ctx.Logs.Info("Nombre de familles clients à mettre à jour : {0} ", ins.Count);
 
-                (ctx as ContexteMetier).SendToReplicateur(100, ins, RepCommon.Constantes.RepPriorities.UrgentConnecte, RepCommon.Constantes.JobTypes.Transactionel);
+                ctx.SendToReplicateur(100, ins, RepCommon.Constantes.RepPriorities.UrgentConnecte, RepCommon.Constantes.JobTypes.Transactionel);
             }
             catch (Exception ex)
             {

@@ -251,7 +251,7 @@ namespace lansaVex
                 ctx.SendToReplicateur(new InstSQL(string.Format("INSERT INTO internaldatas (data_name, data_value) VALUES ('{0}', '{1}')", cle, Echappe(defaut))));
                 return defaut;
             }
-            return (string)(object)res;
+            return (string)res;
         }
 
         /// <summary>
@@ -884,8 +884,8 @@ WHERE ma.nomtable = 'membre' AND ma.t_lastmodif >= '{1}'", PrefixClient, borne),
             {
                 Code = ligne.NoMembre.ToString(),
                 Civility = AvomarkMapping.Civilite(ligne.Sexe, _Configuration.CiviliteHomme, _Configuration.CiviliteFemme),
-                Lastname = AvomarkMapping.Tronquer(AvomarkMapping.Nom(ligne.Nom), 40),
-                Firstname = AvomarkMapping.Tronquer(AvomarkMapping.Nom(ligne.Prenom), 50),
+                Lastname = AvomarkMapping.Tronquer(AvomarkMapping.Nom(ligne.Nom), AvomarkMapping.MaxNom),
+                Firstname = AvomarkMapping.Tronquer(AvomarkMapping.Nom(ligne.Prenom), AvomarkMapping.MaxPrenom),
                 Email = AvomarkMapping.Email(ligne.Mail),
                 Mobile = ligne.MobileE164(indicatif),
                 Phone = AvomarkMapping.ToE164(ligne.Tel1, indicatif),
@@ -900,9 +900,9 @@ WHERE ma.nomtable = 'membre' AND ma.t_lastmodif >= '{1}'", PrefixClient, borne),
                 CreatedDate = ligne.DateCreation == DateTime.MinValue ? null : AvomarkMapping.FormatDate(ligne.DateCreation),
                 Address = new Address
                 {
-                    Address1 = AvomarkMapping.Tronquer(Vide(ligne.Adresse1), 40),
-                    Address2 = AvomarkMapping.Tronquer(Vide(ligne.Adresse2), 40),
-                    Address3 = AvomarkMapping.Tronquer(Vide(ligne.Adresse3), 40),
+                    Address1 = AvomarkMapping.Tronquer(Vide(ligne.Adresse1), AvomarkMapping.MaxLigneAdresse),
+                    Address2 = AvomarkMapping.Tronquer(Vide(ligne.Adresse2), AvomarkMapping.MaxLigneAdresse),
+                    Address3 = AvomarkMapping.Tronquer(Vide(ligne.Adresse3), AvomarkMapping.MaxLigneAdresse),
                     ZipCode = Vide(ligne.CodePostal),
                     City = Vide(ligne.Ville),
                     Country = Vide(ligne.NomPays),
