@@ -27,8 +27,8 @@ namespace TechUtils.Utilitaires
 
         public override string OnUserInterfaceLaunched(Form InterfaceUtilisateur)
         {
-            InterfaceUtiltaires.InterfaceChangementSuperviseur ilan = (InterfaceUtiltaires.InterfaceChangementSuperviseur)InterfaceUtilisateur;
-            ChangeCertif = ilan.ChangeCertificat;
+            InterfaceUtiltaires.InterfaceChangementSuperviseur fenetre = (InterfaceUtiltaires.InterfaceChangementSuperviseur)InterfaceUtilisateur;
+            ChangeCertif = fenetre.ChangeCertificat;
             return base.OnUserInterfaceLaunched(InterfaceUtilisateur);
         }
 
@@ -55,7 +55,7 @@ namespace TechUtils.Utilitaires
                 certs.Add(certificate);
                 using (Stream towrite = System.IO.File.Open(SavePath, FileMode.Create))
                 {
-                    ((TemplateObjet.SerializableXml<RepClient.RepServerCerts>)certs).SaveAsXML(towrite);
+                    certs.SaveAsXML(towrite);
                     towrite.Flush();
                 }
             }
@@ -89,7 +89,7 @@ namespace TechUtils.Utilitaires
                             try
                             {
                                 Log("Connexion au service superviseur...", LogType.Step);
-                                connector.Open(Traitment, addr.Host, "", "", oc, (int)addr.Port);
+                                connector.Open(Traitment, addr.Host, "", "", oc, addr.Port);
 
                                 Log("Rappatriement des informations du service..", LogType.Step);
                                 RepClient.RepMessage msg = connector.Send(Traitment, NetworkLayer.Comm.VNWPacket.BuildQuery("serverinfos"));

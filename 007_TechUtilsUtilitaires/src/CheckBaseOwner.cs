@@ -45,11 +45,11 @@ namespace TechUtils.Utilitaires
                     TotalCount++;
                     string table_name = reader.GetString(0);
                     string owner = reader.GetString(1);
-                    bool isView = reader.GetBoolean(2);
+                    bool isMaterialized = reader.GetBoolean(2);
                     if (owner != Configuration.SQLServerURL.User)
                     {
                         string obj = "TABLE";
-                        if (isView) obj = "MATERIALIZED VIEW";
+                        if (isMaterialized) obj = "MATERIALIZED VIEW";
                         FixTables.Add(string.Format("{0} {1}", obj, table_name));
                     }
                 }

@@ -49,7 +49,7 @@ namespace TechUtils.Utilitaires
             RepClient.RepStream RepSt = new RepClient.RepStream();
             try
             {
-                RepSt.Open(TestTraitment, "localhost", (int)Configuration.ListenPort);
+                RepSt.Open(TestTraitment, "localhost", Configuration.ListenPort);
                 return true;
             }
             catch(logger.UEG_Exception)

@@ -26,9 +26,9 @@ namespace TechUtils.Utilitaires
 
         public override string OnUserInterfaceLaunched(Form InterfaceUtilisateur)
         {
-            InterfaceUtiltaires.InterfaceRestauration ilan = (InterfaceUtiltaires.InterfaceRestauration)InterfaceUtilisateur;
-            _Filename = ilan.Filename;
-            _ReTagBase = ilan.ReTag;
+            InterfaceUtiltaires.InterfaceRestauration fenetre = (InterfaceUtiltaires.InterfaceRestauration)InterfaceUtilisateur;
+            _Filename = fenetre.Filename;
+            _ReTagBase = fenetre.ReTag;
             return base.OnUserInterfaceLaunched(InterfaceUtilisateur);
         }
 
