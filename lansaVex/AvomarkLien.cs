@@ -74,7 +74,7 @@ namespace lansaVex
                         return;
                     if (!map.ContainsKey(cle))
                         map.Add(cle, d.Get<long>(1));
-                }, "avomark-carte");
+                }, TacheAvomark.PrefixCarte);
             return map;
         }
 
